@@ -1,0 +1,7 @@
+namespace DeviceLayer
+{
+    public interface ICorruptMemoryBank
+    {
+        string memoryBankId { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using System.Net.NetworkInformation;
+using static System.Net.WebRequestMethods;
+
+namespace DeviceLayer
+{
+   public interface IDevice
+    {
+        string deviceNfcId { get; set; }
+        IDeviceMetadata deviceMetadata { get; set; }
+        
+        string deviceOwpStatus { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace DeviceLayer
+{
+    public class BatchProperties : IBatch
+    {
+        public int batchItemAddress { get; set; }
+        public string batchItemPayload { get; set; }
+
+    }
+}

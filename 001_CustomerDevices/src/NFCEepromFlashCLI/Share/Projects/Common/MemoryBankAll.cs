@@ -1,0 +1,7 @@
+namespace DeviceLayer
+{
+    public interface IMemoryBankAll
+    {
+        string memoryBankId { get; set; }
+    }
+}

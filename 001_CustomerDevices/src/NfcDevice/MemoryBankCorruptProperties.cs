@@ -1,0 +1,7 @@
+namespace DeviceLayer
+{
+    public class MemoryBankCorruptProperties : ICorruptMemoryBank
+    {
+        public string memoryBankId { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace DeviceLayer
+{
+    public class MemoryBankAll : IMemoryBankAll
+    {
+        public string memoryBankId { get; set; }
+    }
+}

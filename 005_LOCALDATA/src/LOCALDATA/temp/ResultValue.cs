@@ -1,0 +1,12 @@
+namespace ReaderCommunication
+{
+    public enum ResultValue
+    {
+        Success,
+        Failed,
+        CommunicationError,
+        ConnectionError,
+        DirtyBitError,
+        NoData
+    }
+}

@@ -1,0 +1,7 @@
+namespace ReaderCommunication.ReaderInterop;
+public enum NfcReaderType
+{
+    Feig,
+    St,
+    EnumEnd
+}
