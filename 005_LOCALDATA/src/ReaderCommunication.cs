@@ -90,7 +90,7 @@ internal class NfcPeripheral : ReaderCommunication.ReaderInterop.IPeripheral
         try
         {
             List<global::ReaderCommunication.ReaderInterop.NfcReader>? readers =
-                ReaderCommunication.ReaderCommunication.GetConnectedReadersList(unsupported);
+                ReaderCommunication.ReaderInterop.Reader.GetConnectedReadersList(unsupported);
 
             if (readers?.Count == 0) return null;
 

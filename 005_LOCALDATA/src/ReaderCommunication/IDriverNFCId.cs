@@ -1,5 +1,3 @@
-using NfcEepromFlashTool.MemoryBank.MemoryBankItems;
-using NfcEepromFlashTool.Util;
 using ReaderCommunication.ReaderInterop;
 
 namespace ReaderCommunication

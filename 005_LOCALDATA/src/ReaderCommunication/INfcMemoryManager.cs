@@ -1,7 +1,4 @@
 using System.Collections.Generic;
-using NfcEepromFlashTool.DataDump;
-using NfcEepromFlashTool.MemoryBank;
-using NfcEepromFlashTool.MemoryBank.MemoryBankItems;
 
 namespace ReaderCommunication
 {

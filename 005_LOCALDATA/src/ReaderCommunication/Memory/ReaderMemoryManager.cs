@@ -35,6 +35,13 @@ namespace ReaderCommunication
     private readonly HashSet<ushort> _modifiedMemoryBanksInThisWriteSession;
     private readonly HashSet<ushort> _multioneDirtyBytesModifiedMemoryBanksInThisWriteSession;
 
+    public ReaderMemoryManager(IDriverNFCId deviceNfcId)
+    {
+      this._deviceNfcId = deviceNfcId;
+      this._modifiedMemoryBanksInThisWriteSession = new HashSet<ushort>();
+      this._multioneDirtyBytesModifiedMemoryBanksInThisWriteSession = new HashSet<ushort>();
+    }
+
     public NfcMemoryBankHandler? NfcMemoryBankHandler { get; set; }
 
     public void InitializeCommunication()

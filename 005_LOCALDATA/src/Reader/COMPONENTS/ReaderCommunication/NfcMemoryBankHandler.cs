@@ -99,7 +99,7 @@ namespace ReaderCommunication
             }
             else if (!memoryBankIds.Any())
             {
-                return new CommunicationResult(ResultValue.RESULT_OK);
+                return new CommunicationResult(ResultValue.Success);
             }
 
             return this.SetOrUnsetMultiOneDirtyBits(null, memoryBankIds, false);
@@ -119,7 +119,7 @@ namespace ReaderCommunication
             }
             else if (!memoryBankIds.Any())
             {
-                return new CommunicationResult(ResultValue.RESULT_OK);
+                return new CommunicationResult(ResultValue.Success);
             }
 
             return this.SetOrUnsetMultiOneDirtyBits(allWritableMemoryBanks, memoryBankIds, true);
@@ -138,11 +138,11 @@ namespace ReaderCommunication
             }
             else if (!memoryBankIds.Any())
             {
-                return new CommunicationResult(ResultValue.RESULT_OK);
+                return new CommunicationResult(ResultValue.Success);
             }
 
             CommunicationResult result = this.GetMemoryBankIndicesAndCheckUpdate(memoryBankIds, out List<int> indices);
-            if (result.Result != ResultValue.RESULT_OK)
+            if (result.Result != ResultValue.Success)
             {
                 return result;
             }
@@ -150,7 +150,7 @@ namespace ReaderCommunication
             // do a check if all the indices were found
             if (indices.Count < memoryBankIds.Count)
             {
-                return new CommunicationResult(ResultValue.RESULT_ERROR_NFC_COMMUNICATION);
+                return new CommunicationResult(ResultValue.CommunicationError);
             }
 
             // sets all the needed indices for the device dirty bits
@@ -179,21 +179,21 @@ namespace ReaderCommunication
             byte[] originalDirtyBytes = this.NfcDataStructure.MultiOneDirtyBytes;
             if (!AddressCalculator.eq(33, 1, originalDirtyBytes, this._deviceNfcId))
             {
-                return new CommunicationResult(ResultValue.RESULT_ERROR_NFC_COMMUNICATION);
+                return new CommunicationResult(ResultValue.CommunicationError);
             }
 
             if (!AddressCalculator.eq(33, 1, out byte[] readDirtyBytes, this._deviceNfcId))
             {
-                return new CommunicationResult(ResultValue.RESULT_ERROR_NFC_COMMUNICATION);
+                return new CommunicationResult(ResultValue.CommunicationError);
             }
 
             if (readDirtyBytes.SequenceEqual(originalDirtyBytes))
             {
-                return new CommunicationResult(ResultValue.RESULT_OK, originalDirtyBytes);
+                return new CommunicationResult(ResultValue.Success, originalDirtyBytes);
             }
 
             this.NfcDataStructure.MultiOneDirtyBytes = readDirtyBytes;
-            return new CommunicationResult(ResultValue.RESULT_ERROR_NFC_COMMUNICATION, readDirtyBytes);
+            return new CommunicationResult(ResultValue.CommunicationError, readDirtyBytes);
         }
 
         /// <summary>

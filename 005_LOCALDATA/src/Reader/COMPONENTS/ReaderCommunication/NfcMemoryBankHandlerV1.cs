@@ -24,7 +24,7 @@ internal sealed class NfcMemoryBankHandlerV1 : NfcMemoryBankHandler
     internal override CommunicationResult WriteMultiOneDirtyBits(List<ushort> memoryBankIds)
     {
         // there is no implementation for the Multi Ones for writing in V1
-        return new CommunicationResult(ResultValue.RESULT_OK);
+        return new CommunicationResult(ResultValue.Success);
     }
 
     /// <inheritdoc/>
@@ -41,6 +41,6 @@ internal sealed class NfcMemoryBankHandlerV1 : NfcMemoryBankHandler
             indices.Add(memoryBank.IndexInLayout);
         }
 
-        return new CommunicationResult(ResultValue.RESULT_OK);
+        return new CommunicationResult(ResultValue.Success);
     }
 }

@@ -33,6 +33,6 @@ internal class NfcMemoryBankHandlerV2 : NfcMemoryBankHandlerBase
             indices.Add(memoryBank.IndexInLayout);
         }
 
-        return new CommunicationResult(ResultValue.RESULT_OK);
+        return new CommunicationResult(ResultValue.Success);
     }
 }

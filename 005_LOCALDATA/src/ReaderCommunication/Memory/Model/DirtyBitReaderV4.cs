@@ -22,7 +22,7 @@ internal class DirtyBitReaderV4(
         if (memoryBank.DirtyBitIndex.HasValue)
           indices.Add(memoryBank.DirtyBitIndex.Value);
         else
-          return new CommunicationResult(ResultValue.MemoryBanksNotReady, null);
+          return new CommunicationResult(ResultValue.DirtyBitError, null);
       }
     }
     return new CommunicationResult(ResultValue.Success, null);
