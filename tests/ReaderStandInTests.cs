@@ -1,0 +1,53 @@
+using System.Linq;
+using NfcEepromFlashTool;
+using ReaderCommunication.ReaderInterop;
+using Xunit;
+
+namespace DirectConfig.Tests
+{
+    public class ReaderStandInTests
+    {
+        public ReaderStandInTests()
+        {
+            TagImage.Use();
+        }
+
+        [Theory]
+        [InlineData("FEIG", TagImage.FeigDeviceId)]
+        [InlineData("ST", "ST")]
+        public void ReaderReadsAndWritesTheTag(string reader, string id)
+        {
+            Assert.Equal(0, NFCContentReader.Main(new[] { "/r", reader, "/id", id }));
+            Assert.Equal(TagImage.SampleUid, NFCContentReader.DevicenfcReaderUid);
+
+            INFCReader nfcReader = NFCReaderFactory.Instance.SetNFCReader(reader);
+            var content = new NFCContentReader();
+            Assert.Equal(0, content.ReadBytes(nfcReader));
+            Assert.Equal(TagImage.SampleMemory(), NFCContentReader.Devicebytes);
+
+            Assert.True(content.WriteBytes(nfcReader, 70, "A1B2C3D4"));
+            Assert.Equal("A1B2C3D4", nfcReader.ReadBlock(70));
+            Assert.Equal(0, content.ReadBytes(nfcReader));
+            Assert.Equal(new byte[] { 0xA1, 0xB2, 0xC3, 0xD4 }, NFCContentReader.Devicebytes.Skip(280).Take(4));
+
+            // the tag takes its write password only
+            Assert.Equal(0, nfcReader.PresentPassword("02", "5A3C96E1"));
+            Assert.NotEqual(0, nfcReader.PresentPassword("02", "00000000"));
+        }
+
+        [Fact]
+        public void UnknownReaderFails()
+        {
+            Assert.False(((INFCReader)new NFCReaderFEIG()).NFC_SelectReader("0BADCAFE"));
+            Assert.Equal(-1, NFCContentReader.Main(new[] { "/r", "PCSC", "/id", "0BADCAFE" }));
+            Assert.Equal(-3, NFCContentReader.Main(new[] { "/reader", "FEIG" }));
+        }
+
+        [Fact]
+        public void BothReadersAreListed()
+        {
+            var readers = DllImport.GetAvailableNfcReaders(true);
+            Assert.Equal(new[] { "FEIG " + TagImage.FeigDeviceId + " Feig", "ST ST St" }, readers.Select(r => r.ReaderName + " " + r.UniqueId + " " + r.Type));
+        }
+    }
+}
