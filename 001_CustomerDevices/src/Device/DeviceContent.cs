@@ -232,7 +232,7 @@ namespace DeviceLayer
         /// <param name="deviceNfcId"></param>
         /// <param name="payload"></param>
         /// <returns></returns>
-        private NfcDeviceProperty ProcessHeaderData(string deviceNfcId, byte[] payload)
+        internal NfcDeviceProperty ProcessHeaderData(string deviceNfcId, byte[] payload)
         {
             NfcDeviceProperty deviceInfo = null;
             try

@@ -29,6 +29,47 @@ namespace DeviceLayer
         private NFCContentReader nfcContent = new NFCContentReader();
 
         #region GetMemoryBanks
+        /// <summary>
+        /// Create the digital twin, memory bank layout and metadata of each scanned device
+        /// </summary>
+        /// <param name="deviceInventory">scanned devices</param>
+        /// <returns>devices</returns>
+        public List<IDevice> Create(List<DeviceList> deviceInventory)
+        {
+            List<IDevice> devices = new List<IDevice>();
+            try
+            {
+                foreach (var scannedDevice in deviceInventory)
+                {
+                    var deviceBytes = digitalTwin.Create(scannedDevice);
+                    if (deviceBytes == null || deviceBytes.fileBytes == null)
+                    {
+                        continue;
+                    }
+                    NfcDeviceProperty headerDeviceInfo = new Device().ProcessHeaderData(deviceBytes.deviceNfcId, deviceBytes.fileBytes);
+                    CreateMBList(deviceBytes.deviceNfcId, deviceBytes.fileBytes);
+                    DeviceMetadata deviceMetadata = null;
+                    if (headerDeviceInfo != null)
+                    {
+                        deviceMetadata = new DeviceMetadata
+                        {
+                            deviceName = headerDeviceInfo.deviceName,
+                            device12nc = headerDeviceInfo.device12nc,
+                            deviceSwVersion = headerDeviceInfo.deviceSwVersion
+                        };
+                    }
+                    RemoveNFCContentDeviceDetails(deviceBytes.deviceNfcId);
+                    nfcContentDeviceList.Add(new NfcContentProperties { DeviceNFCId = deviceBytes.deviceNfcId, DeviceMetadata = deviceMetadata, MemoryBank = _dataStructure?.MemoryBanks });
+                    devices.Add(new NfcDevice { deviceNfcId = deviceBytes.deviceNfcId, deviceMetadata = deviceMetadata });
+                }
+            }
+            catch
+            {
+                return devices;
+            }
+            return devices;
+        }
+
         public List<IProperties> CreateMBList(string deviceId, byte[] devicebytes)
         {
             List<IProperties> deviceList = new List<IProperties>();
@@ -93,7 +134,7 @@ namespace DeviceLayer
 
                                 var corruptBanks = new List<ICorruptMemoryBank>();
                                 var invalidMemoryBankIds = new List<ushort>();
-                                _memoryManager.ValidateMultiOneDirtyBytes(ref invalidMemoryBankIds);
+                                _memoryManager.ValidateMultiOneDirtyBytes(out invalidMemoryBankIds);
 
                                 foreach (var invalidMemoryBankId in invalidMemoryBankIds)
                                 {
@@ -338,7 +379,7 @@ namespace DeviceLayer
                         _nfcMemoryBankHandler.SetMultiOneDirtyBits(_memoryBankList);
                         var moBytes = _dataStructure.MultiOneDirtyBytes;
 
-                        WriteDataToDeviceFileBytes(32756, moBytes.Length, moBytes);
+                        WriteDataToDeviceFileBytes(MO_DIRTY_BYTES_BLOCK_ADDRESS, moBytes.Length, moBytes);
 
                         KeyValuePair<ushort, MemoryBank> memoryBanks;
                         if (memoryBankList > 5)
@@ -384,11 +425,11 @@ namespace DeviceLayer
 
                         _nfcMemoryBankHandler.UnsetMultiOneDirtyBits(null, _memoryBankList);
                         var MO = _nfcMemoryBankHandler.NfcDataStructure.MultiOneDirtyBytes;
-                        WriteDataToDeviceFileBytes(32756, MO.Length, MO);
+                        WriteDataToDeviceFileBytes(MO_DIRTY_BYTES_BLOCK_ADDRESS, MO.Length, MO);
 
                         _nfcMemoryBankHandler.SetDeviceDirtyBit(_memoryBankList);
                         var Device = _nfcMemoryBankHandler.NfcDataStructure.DeviceDirtyBytes;
-                        WriteDataToDeviceFileBytes(32768, Device.Length, Device);
+                        WriteDataToDeviceFileBytes(DIRTY_BYTES_BLOCK_ADDRESS, Device.Length, Device);
 
                         var resultFlag = this.digitalTwin.ExecuteBatch(this.batch, deviceId, iNfcReader);
 
@@ -444,7 +485,7 @@ namespace DeviceLayer
                     _nfcMemoryBankHandler.SetMultiOneDirtyBits(_memoryBankList);
                     var moBytes = _dataStructure.MultiOneDirtyBytes;
 
-                    WriteDataToDeviceFileBytes(32756, moBytes.Length, moBytes);
+                    WriteDataToDeviceFileBytes(MO_DIRTY_BYTES_BLOCK_ADDRESS, moBytes.Length, moBytes);
 
                     foreach (var updateMemoryBank in _memoryBankList)
                     {
@@ -496,11 +537,11 @@ namespace DeviceLayer
 
                     _nfcMemoryBankHandler.UnsetMultiOneDirtyBits(null, _memoryBankList);
                     var MO = _nfcMemoryBankHandler.NfcDataStructure.MultiOneDirtyBytes;
-                    WriteDataToDeviceFileBytes(32756, MO.Length, MO);
+                    WriteDataToDeviceFileBytes(MO_DIRTY_BYTES_BLOCK_ADDRESS, MO.Length, MO);
 
                     _nfcMemoryBankHandler.SetDeviceDirtyBit(_memoryBankList);
                     var Device = _nfcMemoryBankHandler.NfcDataStructure.DeviceDirtyBytes;
-                    WriteDataToDeviceFileBytes(32768, Device.Length, Device);
+                    WriteDataToDeviceFileBytes(DIRTY_BYTES_BLOCK_ADDRESS, Device.Length, Device);
 
                     var resultFlag = this.digitalTwin.ExecuteBatch(this.batch, deviceId, iNfcReader);
 
@@ -558,12 +599,12 @@ namespace DeviceLayer
                     || peripheralProperty.peripheralType == ResourceStrings.GetString(38512)
                     || peripheralProperty.peripheralType == ResourceStrings.GetString(38472))
                 {
-                    reader = "Magewell_1";
+                    reader = "FEIG";
                 }
                 else if (peripheralProperty.peripheralType == "Peak_1"
                     || peripheralProperty.peripheralType == ResourceStrings.GetString(38495))
                 {
-                    reader = "Peak_1";
+                    reader = "ST";
                 }
                 var iNfcReader = NFCReaderFactory.Instance.SetNFCReader(reader.ToString());
                 var result = nfcContent.DisConnectReader(iNfcReader);
@@ -819,7 +860,7 @@ namespace DeviceLayer
                     {
                         attributeString.AppendFormat("{0:X2}", bVal);
                     }
-                    if (disabledProperties.Length != 1)
+                    if (disabledProperties.Length == 2)
                     {
                         foreach (var b in ffDirtyBytes)
                         {
@@ -907,7 +948,7 @@ namespace DeviceLayer
                                 int startMOBatchAddress = startMOAddress / 4;
                                 int startMOByteAddress = startMOBatchAddress * 4;
 
-                                int endMOAddress = address + templeOffsetValue + currentOffset - 4;
+                                int endMOAddress = address + templeOffsetValue + currentOffset - 1;
                                 int endMOBatchAddress = endMOAddress / 4;
 
                                 while (startMOBatchAddress <= endMOBatchAddress)

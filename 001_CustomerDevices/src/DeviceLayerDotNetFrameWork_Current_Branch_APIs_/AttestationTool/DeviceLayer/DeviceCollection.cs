@@ -345,7 +345,7 @@ namespace DeviceLayer
                         string deviceUsername = "st";
                         string deviceProtocol = peripheralProperty.peripheralId;
                         string deviceId = "9224";
-                        deviceProtocols = new[] { deviceNFCName, deviceUsername, deviceId, deviceProtocol };
+                        deviceProtocols = new[] { "/r", nfcReader.Name(), "/id", deviceProtocol };
                     }
                     else
                     {
@@ -353,7 +353,7 @@ namespace DeviceLayer
                         string deviceUsername = "st";
                         string deviceProtocol = peripheralProperty.peripheralId;
                         string deviceId = "9224";
-                        deviceProtocols = new[] { deviceNFCName, deviceUsername, deviceId, deviceProtocol };
+                        deviceProtocols = new[] { "/r", nfcReader.Name(), "/id", deviceProtocol };
                     }
                     readerIndex = NFCContentReader.Main(deviceProtocols);
                     if (readerIndex != -1)
