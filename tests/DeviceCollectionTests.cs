@@ -55,10 +55,15 @@ namespace DirectConfig.Tests
 
         internal static string Decrypt(IDeviceAesProperty data, int index)
         {
+            return Decrypt(data.iv, data.properties.ElementAt(index).ciphertext);
+        }
+
+        internal static string Decrypt(string iv, string ciphertext)
+        {
             using (Aes aes = Aes.Create())
             {
-                byte[] cipher = Convert.FromBase64String(data.properties.ElementAt(index).ciphertext);
-                return Encoding.UTF8.GetString(aes.CreateDecryptor(Encoding.ASCII.GetBytes(Key), Convert.FromBase64String(data.iv)).TransformFinalBlock(cipher, 0, cipher.Length));
+                byte[] cipher = Convert.FromBase64String(ciphertext);
+                return Encoding.UTF8.GetString(aes.CreateDecryptor(Encoding.ASCII.GetBytes(Key), Convert.FromBase64String(iv)).TransformFinalBlock(cipher, 0, cipher.Length));
             }
         }
 

@@ -72,7 +72,7 @@ namespace DirectConfigAPI.Controllers.GetCorruptedMBsList
                     StatusCode errorCode = errorData.GetStatusCode("400.9", "Bad request", "Device NFC id invalid");
                     throw new HttpResponseException(Request.CreateResponse(HttpStatusCode.BadRequest, errorCode));
                 }
-                memoryBanks.memoryBanks = memoryBanks.memoryBanks.OrderBy(x => int.Parse(x.memoryBankId.Split('-')[0])).ThenBy(x => int.Parse(x.memoryBankId.Split('-')[1]));
+                memoryBanks.memoryBanks = memoryBanks.memoryBanks.OrderBy(x => int.Parse(x.memoryBankId.Split('-')[0])).ThenBy(x => x.memoryBankId.Split('-')[1]);
                 return Ok(memoryBanks);
           
         }

@@ -79,7 +79,7 @@ namespace DirectConfigAPI.Controllers.GetData
                 throw new HttpResponseException(Request.CreateResponse(HttpStatusCode.MethodNotAllowed, errorCode));
             }
 
-            deviceProperties.properties = deviceProperties.properties.OrderBy(x => int.Parse(x.memoryBankId.Split('-')[0])).ThenBy(x => int.Parse(x.memoryBankId.Split('-')[1]));
+            deviceProperties.properties = deviceProperties.properties.OrderBy(x => int.Parse(x.memoryBankId.Split('-')[0])).ThenBy(x => x.memoryBankId.Split('-')[1]);
             return Ok(deviceProperties);
         }
 

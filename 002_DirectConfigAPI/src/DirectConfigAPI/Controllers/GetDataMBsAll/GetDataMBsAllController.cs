@@ -110,7 +110,7 @@ namespace DirectConfigAPI.Controllers.GetDataMBsAll
 
             // Sort all memory banks accoriding to the following, to ensure the generated JSON is ordered
             // Sort by: Decimal value of memory bank ID (int "0" of MemoryBankId "0-1") -> Address (int "1" of MemoryBankId "0-1")
-            data.properties = data.properties.OrderBy(x => int.Parse(x.memoryBankId.Split('-')[0])).ThenBy(x => int.Parse(x.memoryBankId.Split('-')[1]));
+            data.properties = data.properties.OrderBy(x => int.Parse(x.memoryBankId.Split('-')[0])).ThenBy(x => x.memoryBankId.Split('-')[1]);
 
             // returned device 
             return Ok(data);

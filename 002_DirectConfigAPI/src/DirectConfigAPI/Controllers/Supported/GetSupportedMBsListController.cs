@@ -54,7 +54,7 @@ namespace DirectConfigAPI.Controllers.Supported
                 var invalidmsg = new MessageCode().GetStatusCode("400.9", "Bad request",  "Device NFC id invalid");
                 throw new HttpResponseException(Request.CreateResponse(HttpStatusCode.BadRequest, invalidmsg));
             }            
-            info.memoryBanks = info.memoryBanks.OrderBy(x=> int.Parse(x.memoryBankId.Split('-')[0])).ThenBy(x => int.Parse(x.memoryBankId.Split('-')[1]));
+            info.memoryBanks = info.memoryBanks.OrderBy(x=> int.Parse(x.memoryBankId.Split('-')[0])).ThenBy(x => x.memoryBankId.Split('-')[1]);
             return Ok(info);
         }
 
