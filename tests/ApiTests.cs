@@ -198,6 +198,11 @@ namespace DirectConfig.Tests
             Assert.Equal(HttpStatusCode.OK, one.status);
             Assert.Equal("MB Updated", (string)one.body["message"]);
             Assert.Equal("CDX2.13_1 2 3 4 5 6 7 8MULTIPASS", Decrypt(Send(HttpMethod.Get, Device + "/memorybank/29-NA").body, 0));
+            Assert.Equal(new[] { "40-NA" }, Send(HttpMethod.Get, Device + "/memorybanks/corrupt").body["memoryBanks"].Select(mb => (string)mb["memoryBankId"]));
+
+            // writing the corrupt memory bank repairs it
+            Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Put, Device + "/memorybank/40-NA", Write(("40-NA", "\"payload\":[1,1,1,1,2,2,2,2,3,3,3,3]"))).status);
+            Assert.Empty(Send(HttpMethod.Get, Device + "/memorybanks/corrupt").body["memoryBanks"]);
 
             var several = Send(HttpMethod.Put, Device + "/memorybanks", Write(("45-NA", "\"payload\":[9,9,9,9]"), ("16-NA", "\"payloadWithOffset\":[{\"memoryBankParameterOffset\":4,\"data\":[7,7]}]")));
             Assert.Equal("200", (string)several.body["status"]);
@@ -234,6 +239,27 @@ namespace DirectConfig.Tests
             }
             AssertStatus("400", Send(HttpMethod.Put, path, new { deviceName = "x" }));
             AssertStatus("400.1", Send(HttpMethod.Put, "device/v1/nfc/ST/" + TagImage.SampleUid + "/memorybank/29-NA", valid()));
+        }
+
+        [Fact]
+        public void DeviceLayerRefusalsAreAnswered()
+        {
+            // a device that the reader doesn't hold
+            string unknown = "device/v1/nfc/" + TagImage.FeigDeviceId + "/E004015000000000";
+            AssertStatus("400.9", Send(HttpMethod.Get, unknown + "/memorybanks/metadata"));
+            AssertStatus("400.9", Send(HttpMethod.Get, unknown + "/memorybanks/corrupt"));
+            AssertStatus("400.9", Send(HttpMethod.Get, unknown + "/memorybank/29-NA"));
+            AssertStatus("400.9", Send(HttpMethod.Post, unknown + "/memorybanks", new { memoryBankIds = new[] { new { memoryBankId = "all" } } }));
+            AssertStatus("400.9", Send(HttpMethod.Put, unknown + "/memorybank/29-NA", Write(("29-NA", "\"payload\":[1,2,3,4,5,6,7,8]"))));
+            AssertStatus("400.9", Send(HttpMethod.Put, unknown + "/memorybanks", Write(("29-NA", "\"payload\":[1,2,3,4,5,6,7,8]"))));
+
+            // a payload of the wrong length
+            AssertStatus("400.8", Send(HttpMethod.Put, Device + "/memorybank/29-NA", Write(("29-NA", "\"payload\":[1,2,3,4,5,6,7,8,9,10,11,12]"))));
+            AssertStatus("400.8", Send(HttpMethod.Put, Device + "/memorybanks", Write(("29-NA", "\"payload\":[1,2,3]"))));
+
+            // a memory bank that the device's layout lacks
+            AssertStatus("405", Send(HttpMethod.Put, Device + "/memorybank/77-NA", Write(("77-NA", "\"payload\":[1,2,3,4]"))));
+            AssertStatus("405", Send(HttpMethod.Put, Device + "/memorybanks", Write(("29-NA", "\"payload\":[1,2,3,4,5,6,7,8]"), ("77-NA", "\"payload\":[1,2,3,4]"))));
         }
 
         [Fact]

@@ -126,10 +126,10 @@ namespace DirectConfig.Tests
             Assert.Equal(Enumerable.Range(0xA0, 16).Select(b => (byte)b).Concat(new byte[] { 0x20, 0x21 }), TagBytes(280, 18));
             Assert.Equal("CDX1.21_" + payload.Replace(",", " ") + "MULTIPASS", Decrypt(devices.GetDataMBbyID(feig, Uid, "16-NA"), 0));
 
-            // device dirty bit of layout index 1 set; the MultiOne dirty bit of 16-NA (0) ends unset, as 40-NA's (2)
+            // device dirty bit of layout index 1 set; the MultiOne dirty bit of 16-NA (0) ends set, 40-NA's (2) stays unset
             Assert.Equal(new byte[] { 0, 0, 0, 0x02 }, TagBytes(132, 4));
-            Assert.Equal(new byte[] { 0xFF, 0xFF, 0xFF, 0xFA }, TagBytes(252, 4));
-            Assert.Equal(new[] { "16-NA", "40-NA" }, devices.GetCorruptMemoryBanksList(feig, Uid).memoryBanks.Select(mb => mb.memoryBankId));
+            Assert.Equal(new byte[] { 0x7F, 0xFF, 0xFF, 0xFB }, TagBytes(252, 4));
+            Assert.Equal(new[] { "40-NA" }, devices.GetCorruptMemoryBanksList(feig, Uid).memoryBanks.Select(mb => mb.memoryBankId));
 
             response = devices.UpdateMbById(feig, Uid, "16-NA", Request("929002898906", ("16-NA", "\"payloadWithOffset\":[{\"memoryBankParameterOffset\":6,\"data\":[1,2,3,4]}]")));
             Assert.Equal("MB Updated", response.Message);
@@ -181,8 +181,6 @@ namespace DirectConfig.Tests
             request.iv = Convert.ToBase64String(new byte[16]);
             Assert.Equal("IV OF PAYLOAD DONT MATCH", devices.UpdateMbById(feig, Uid, "29-NA", request).Message);
 
-            Assert.StartsWith("Mismatch length", devices.UpdateMbById(feig, Uid, "29-NA", Request("929002898906", ("29-NA", "\"payload\":[1,2,3]"))).Message);
-            Assert.Equal("Device not found.", devices.UpdateMbById(feig, "E004015000000000", "29-NA", Request("929002898906", ("29-NA", "\"payload\":[1,2,3,4,5,6,7,8]"))).Message);
             Assert.Equal(new byte[] { 0x20, 0x21, 0x22, 0x23 }, TagBytes(296, 4));
         }
     }

@@ -104,14 +104,14 @@ namespace DirectConfig.Tests
             Assert.True(manager.ValidateMultiOneDirtyBytes(out List<ushort> invalid));
             Assert.Empty(invalid);
 
-            // unsetting the dirty bit of 0x3A00 (dirty bit 1) makes it invalid, the lock bit follows the count
-            Assert.Equal(ResultValue.Success, handler.UnsetMultiOneDirtyBits(null, new List<ushort> { 0x3A00 }).Result);
+            // setting the dirty bit of 0x3A00 (dirty bit 1) before a write clears it and makes the bank invalid, the lock bit follows the count
+            Assert.Equal(ResultValue.Success, handler.SetMultiOneDirtyBits(new List<ushort> { 0x3A00 }).Result);
             Assert.Equal(new byte[] { 0x7F, 0xFF, 0xFF, 0xFD }, structure.MultiOneDirtyBytes);
             Assert.False(manager.ValidateMultiOneDirtyBytes(out invalid));
             Assert.Equal(new ushort[] { 0x3A00 }, invalid);
 
-            // setting it again makes all valid
-            handler.SetMultiOneDirtyBits(new List<ushort> { 0x3A00 });
+            // unsetting it after the write makes all valid again
+            handler.UnsetMultiOneDirtyBits(null, new List<ushort> { 0x3A00 });
             Assert.Equal(new byte[] { 0xFF, 0xFF, 0xFF, 0xFF }, structure.MultiOneDirtyBytes);
             Assert.True(manager.ValidateMultiOneDirtyBytes(out invalid));
 

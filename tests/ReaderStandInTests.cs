@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using NfcEepromFlashTool;
 using ReaderCommunication.ReaderInterop;
@@ -33,6 +35,27 @@ namespace DirectConfig.Tests
             // the tag takes its write password only
             Assert.Equal(0, nfcReader.PresentPassword("02", "5A3C96E1"));
             Assert.NotEqual(0, nfcReader.PresentPassword("02", "00000000"));
+        }
+
+        [Fact]
+        public void EachReaderHoldsItsOwnTag()
+        {
+            string second = Path.Combine(Path.GetTempPath(), "tag-" + Guid.NewGuid().ToString("N") + ".txt");
+            File.WriteAllText(second, File.ReadAllText(TagImage.Sample).Replace("uid " + TagImage.SampleUid, "uid E004015011223344"));
+            Environment.SetEnvironmentVariable("CR95HF_TAG_IMAGE", second);
+            var content = new NFCContentReader();
+
+            Assert.Equal(0, NFCContentReader.Main(new[] { "/r", "FEIG", "/id", TagImage.FeigDeviceId }));
+            Assert.True(content.WriteBytes(NFCReaderFactory.Instance.SetNFCReader("FEIG"), 70, "A1B2C3D4"));
+            Assert.Equal(0, NFCContentReader.Main(new[] { "/r", "ST", "/id", "ST" }));
+            Assert.Equal("E004015011223344", NFCContentReader.DevicenfcReaderUid);
+            Assert.True(content.WriteBytes(NFCReaderFactory.Instance.SetNFCReader("ST"), 70, "11223344"));
+
+            // each write stays on its reader's tag after the other reader was used
+            Assert.Equal(0, NFCContentReader.Main(new[] { "/r", "FEIG", "/id", TagImage.FeigDeviceId }));
+            Assert.Equal("A1B2C3D4", NFCReaderFactory.Instance.SetNFCReader("FEIG").ReadBlock(70));
+            Assert.Equal(0, NFCContentReader.Main(new[] { "/r", "ST", "/id", "ST" }));
+            Assert.Equal("11223344", NFCReaderFactory.Instance.SetNFCReader("ST").ReadBlock(70));
         }
 
         [Fact]

@@ -405,7 +405,7 @@ namespace DeviceLayer
                             var mbPayloadBytes = mbversionandPayload.payload;
                             if (mbPayloadBytes.Length != memoryBanks.Value.Payloads.Length)
                             {
-                                return new ResponseObject { IsSuccess = false, Message = "Mismatch length between provided data and the number of expected bytes" };
+                                return new ResponseObject { IsSuccess = false, Message = "Payload size invalid" };
                             }
 
                             WriteDataToDeviceFileBytes(memoryBanks.Value.MemoryAddressInLayout, mbPayloadBytes.Length, mbPayloadBytes, deviceId.fileBytes);
@@ -415,7 +415,7 @@ namespace DeviceLayer
                             var writeBatch = WriteDataToDeviceFileBytes(memoryBanks.Value.MemoryAddressInLayout, mbversionandPayload.payloadWithOffset, memoryBankId, deviceId.fileBytes);
                             if (writeBatch == null)
                             {
-                                return new ResponseObject { IsSuccess = false, Message = "Mismatch length between provided data and the number of expected bytes" };
+                                return new ResponseObject { IsSuccess = false, Message = "Payload size invalid" };
                             }
                         }
                         else
@@ -440,12 +440,12 @@ namespace DeviceLayer
                     }
                     else
                     {
-                        output = new ResponseObject { IsSuccess = false, Message = "Invalid MBID selection" };
+                        output = new ResponseObject { IsSuccess = false, Message = "Method not allowed" };
                     }
                 }
                 else
                 {
-                    output = new ResponseObject { IsSuccess = false, Message = "Old device data" };
+                    output = new ResponseObject { IsSuccess = false, Message = "Method not allowed" };
                 }
             }
             catch
@@ -516,7 +516,7 @@ namespace DeviceLayer
                         {
                             if (convertedMb.payload.Length != memoryBanks.Value.Payloads.Length)
                             {
-                                return new ResponseObject { IsSuccess = false, Message = "Update for memory bnaks failed. Mismatch length between provided data and the number of expected bytes" };
+                                return new ResponseObject { IsSuccess = false, Message = "Payload size invalid" };
                             }
 
                             WriteDataToDeviceFileBytes(memoryBanks.Value.MemoryAddressInLayout, convertedMb.payload.Length, convertedMb.payload, deviceId.fileBytes);
@@ -526,7 +526,7 @@ namespace DeviceLayer
                             var _batch = WriteDataToDeviceFileBytes(memoryBanks.Value.MemoryAddressInLayout, convertedMb.payloadWithOffset, mbId, deviceId.fileBytes);
                             if (_batch == null)
                             {
-                                return new ResponseObject { IsSuccess = false, Message = "Update for memory bnaks failed. Mismatch length between provided data and the number of expected bytes" };
+                                return new ResponseObject { IsSuccess = false, Message = "Payload size invalid" };
                             }
                         }
                         else
@@ -552,7 +552,7 @@ namespace DeviceLayer
                 }
                 else
                 {
-                    return new ResponseObject { IsSuccess = false, Message = "Invalid memory bank Id selection" };
+                    return new ResponseObject { IsSuccess = false, Message = "Method not allowed" };
                 }
             }
             catch

@@ -106,7 +106,7 @@ namespace DeviceLayer
                     }
                     else
                     {
-                        corruptDeviceMemoryBanks = new NfcCorruptDeviceMemoryBanks() { deviceName = "Device not found." };
+                        corruptDeviceMemoryBanks = new NfcCorruptDeviceMemoryBanks() { deviceName = Message };
                     }
                 }
                 nFCContent.DisConnectReader(peripheralProperties);
@@ -144,7 +144,7 @@ namespace DeviceLayer
                     }
                     else
                     {
-                        deviceMemoryBanks = new NfcDeviceMemoryBanks() { deviceName = "Device not found." };
+                        deviceMemoryBanks = new NfcDeviceMemoryBanks() { deviceName = Message };
                     }
                 }
                 nFCContent.DisConnectReader(peripheralProperties);
@@ -182,7 +182,7 @@ namespace DeviceLayer
                     }
                     else
                     {
-                        deviceData = new NfcDeviceAesProperty { deviceName = "Peripheral not found" };
+                        deviceData = new NfcDeviceAesProperty { deviceName = Message };
                     }
                 }
                 nFCContent.DisConnectReader(peripheralProperties);
@@ -220,7 +220,7 @@ namespace DeviceLayer
                     }
                     else
                     {
-                        deviceData = new NfcDeviceAesProperty { deviceName = "Peripheral not found" };
+                        deviceData = new NfcDeviceAesProperty { deviceName = Message };
                     }
                 }
                 nFCContent.DisConnectReader(peripheralProperties);
@@ -258,7 +258,7 @@ namespace DeviceLayer
                     }
                     else
                     {
-                        return new ResponseObject() { IsSuccess = false, Message = "Device not found." };
+                        return new ResponseObject() { IsSuccess = false, Message = Message };
                     }
                 }
                 nFCContent.DisConnectReader(peripheralProperties);
@@ -296,7 +296,7 @@ namespace DeviceLayer
                     }
                     else
                     {
-                        return new ResponseObject() { IsSuccess = false, Message = "Device not found." };
+                        return new ResponseObject() { IsSuccess = false, Message = Message };
                     }
                 }
                 nFCContent.DisConnectReader(peripheralProperties);

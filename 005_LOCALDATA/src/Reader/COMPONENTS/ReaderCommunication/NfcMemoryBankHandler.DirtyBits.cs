@@ -25,9 +25,9 @@ namespace ReaderCommunication
         /// </summary>
         /// <param name="allWritableMemoryBanks">All layout memory banks which are writable, or null when all passed banks are</param>
         /// <param name="memoryBankIds">The identifiers of the memory banks</param>
-        /// <param name="unset">Whether to unset the dirty bits</param>
+        /// <param name="valueToSet">The value of the dirty bits: false before the memory banks are written, true after</param>
         /// <returns>Whether the operation succeeded, with the new MultiOne dirty bytes</returns>
-        private CommunicationResult SetOrUnsetMultiOneDirtyBits(List<ushort> allWritableMemoryBanks, List<ushort> memoryBankIds, bool unset)
+        private CommunicationResult SetOrUnsetMultiOneDirtyBits(List<ushort> allWritableMemoryBanks, List<ushort> memoryBankIds, bool valueToSet)
         {
             IEnumerable<ushort> writableMemoryBankIds = allWritableMemoryBanks == null ? memoryBankIds : memoryBankIds.Intersect(allWritableMemoryBanks);
             CommunicationResult result = this.GetDirtyBitIndices(writableMemoryBankIds, out List<int> indices);
@@ -36,7 +36,7 @@ namespace ReaderCommunication
                 return result;
             }
 
-            this.SetMultiOneDirtyBits(indices, !unset);
+            this.SetMultiOneDirtyBits(indices, valueToSet);
             this.SetLockBits();
             return new CommunicationResult(ResultValue.Success, this.NfcDataStructure.MultiOneDirtyBytes);
         }
