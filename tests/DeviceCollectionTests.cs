@@ -134,6 +134,25 @@ namespace DirectConfig.Tests
             response = devices.UpdateMbById(feig, Uid, "16-NA", Request("929002898906", ("16-NA", "\"payloadWithOffset\":[{\"memoryBankParameterOffset\":6,\"data\":[1,2,3,4]}]")));
             Assert.Equal("MB Updated", response.Message);
             Assert.Equal(new byte[] { 0xA0, 0xA1, 1, 2, 3, 4, 0xA6 }, TagBytes(280, 7));
+
+            // data at offsets out of the memory bank is refused: neither the tag nor what is read of the device changes
+            byte[] tag = TagBytes(256, 64);
+            var read = devices.GetDataMemoryBanks(feig, Uid, new List<string> { "all" }).properties.Select(p => p.ciphertext).ToList();
+            foreach (int offset in new[] { 2, 18 })
+            {
+                response = devices.UpdateMbById(feig, Uid, "16-NA", Request("929002898906", ("16-NA", "\"payloadWithOffset\":[{\"memoryBankParameterOffset\":" + offset + ",\"data\":[1,2,3]}]")));
+                Assert.Equal("Payload size invalid", response.Message);
+            }
+            Assert.Equal(tag, TagBytes(256, 64));
+            Assert.Equal(read, devices.GetDataMemoryBanks(feig, Uid, new List<string> { "all" }).properties.Select(p => p.ciphertext));
+
+            // a memory bank whose id carries a version
+            TagImage.UseChanged(("3A 01 00 01 28", "3B 01 00 01 28"));
+            var versioned = new DeviceCollection();
+            versioned.GetDeviceInventories(feig, "nfc", "True");
+            response = versioned.UpdateMbById(feig, Uid, "29-256", Request("929002898906", ("29-256", "\"payloadWithOffset\":[{\"memoryBankParameterOffset\":5,\"data\":[1,2]}]")));
+            Assert.Equal("MB Updated", response.Message);
+            Assert.Equal(new byte[] { 0x20, 1, 2, 0x23 }, TagBytes(296, 4));
         }
 
         [Fact]
@@ -164,6 +183,14 @@ namespace DirectConfig.Tests
             Assert.Empty(response.memorybankIds);
             Assert.Equal(new byte[] { 9, 8, 7, 6, 5, 4, 3, 2, 1, 1, 1, 1, 2, 2, 2, 2, 3, 3, 3, 3 }, TagBytes(296, 20));
             Assert.Equal("CDX0.17_1 1 1 1 2 2 2 2 3 3 3 3MULTIPASS", Decrypt(devices.GetDataMBbyID(feig, Uid, "40-NA"), 0));
+
+            // memory banks of 11 and 1 bytes: their last block is filled up with the device's bytes
+            TagImage.UseChanged(("01 30 11 00", "01 30 10 00"), ("01 3C 09 01", "01 3C 06 01"));
+            var sized = new DeviceCollection();
+            sized.GetDeviceInventories(feig, "nfc", "True");
+            response = sized.UpdateMemoryBanksAll(feig, Uid, Request("929002898906", ("40-NA", "\"payload\":[1,2,3,4,5,6,7,8,9,10,11]"), ("45-NA", "\"payload\":[12]")));
+            Assert.True(response.IsSuccess);
+            Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 0x3B, 12, 0x41, 0x42, 0x43 }, TagBytes(304, 16));
         }
 
         [Fact]

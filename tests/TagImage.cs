@@ -25,6 +25,21 @@ namespace DirectConfig.Tests
         }
 
         /// <summary>
+        /// Puts a copy of the sample tag image, with the given text of it replaced, on both reader stand-ins
+        /// </summary>
+        internal static void UseChanged(params (string text, string replacement)[] changes)
+        {
+            string image = Path.Combine(Path.GetTempPath(), "tag-" + Guid.NewGuid().ToString("N") + ".txt");
+            string content = File.ReadAllText(Sample);
+            foreach (var change in changes)
+            {
+                content = content.Replace(change.text, change.replacement);
+            }
+            File.WriteAllText(image, content);
+            Use(image);
+        }
+
+        /// <summary>
         /// The memory of the sample tag image
         /// </summary>
         internal static byte[] SampleMemory()

@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
@@ -9,7 +10,7 @@ namespace DeviceLayer
 {
     public class EncryptionandDecryption
     {
-        static string key = "!A%D*G-KaPdSgVkY";
+        static string key = ConfigurationManager.AppSettings["AesKey"];
 
         public static AesRecord AESEncryption(string nfcId, string mbId, string mbVersion, byte[] payload)
         {
@@ -55,7 +56,7 @@ namespace DeviceLayer
             }
             catch (Exception)
             {
-                return aes;
+                throw;
             };
             return aes;
            

@@ -76,6 +76,7 @@ namespace DeviceLayer
             int? memoryBankList;
             try
             {
+                _dataStructure = null;
                 var  nfcdetails = new DriverNfcId(deviceId);
                 _memoryManager = new ReaderMemoryManager(nfcdetails);
                 memoryBankList = _memoryManager.ReadMemoryBankLayout(devicebytes);
@@ -354,6 +355,10 @@ namespace DeviceLayer
             ResponseObject output = new ResponseObject();
             try
             {
+                if (mbVersion != "NA")
+                {
+                    originalId = originalId + Convert.ToInt16(mbVersion);
+                }
                 var nfcdetails = new DriverNfcId(deviceId.deviceNfcId);
 
                 _memoryManager = new ReaderMemoryManager(nfcdetails);
@@ -372,10 +377,6 @@ namespace DeviceLayer
 
                     if (writeableBankList != null && writeableBankList.Count > 0)
                     {
-                        if (mbVersion != "NA")
-                        {
-                            originalId = originalId + Convert.ToInt16(mbVersion);
-                        }
                         _nfcMemoryBankHandler.SetMultiOneDirtyBits(_memoryBankList);
                         var moBytes = _dataStructure.MultiOneDirtyBytes;
 
@@ -846,12 +847,17 @@ namespace DeviceLayer
                     if (disabledProperties.Length == 1)
                     {
                         byteAddress += 1;
-                        ffDirtyBytes = deviceBytes.Skip(byteAddress).Take(5).ToArray();
+                        ffDirtyBytes = deviceBytes.Skip(byteAddress).Take(3).ToArray();
                     }
                     if (disabledProperties.Length == 2)
                     {
                         byteAddress += 2;
                         ffDirtyBytes = deviceBytes.Skip(byteAddress).Take(2).ToArray();
+                    }
+                    if (disabledProperties.Length == 3)
+                    {
+                        byteAddress += 3;
+                        ffDirtyBytes = deviceBytes.Skip(byteAddress).Take(1).ToArray();
                     }
 
                     var attributeString = new StringBuilder(disabledProperties.Length * 2);
@@ -860,7 +866,7 @@ namespace DeviceLayer
                     {
                         attributeString.AppendFormat("{0:X2}", bVal);
                     }
-                    if (disabledProperties.Length == 2)
+                    if (disabledProperties.Length < 4)
                     {
                         foreach (var b in ffDirtyBytes)
                         {
@@ -900,6 +906,7 @@ namespace DeviceLayer
             {
                 int startAddress = address / 4;
                 int batchStartAddress = ushort.Parse(startAddress.ToString());
+                deviceBytes = deviceBytes.ToArray();
 
                 membanklist = CreateMbList(_dataStructure.MemoryBanks, deviceBytes);
                 var membankData = membanklist.FirstOrDefault(x => x.memoryBankId == mbId);
@@ -907,6 +914,10 @@ namespace DeviceLayer
                 String[] resultString;
                 resultString = mbId.Split('-');
                 int originalShiftValue = int.Parse(resultString[0]) << 9;
+                if (resultString[1] != "NA")
+                {
+                    originalShiftValue = originalShiftValue + Convert.ToInt16(resultString[1]);
+                }
                 var result = _dataStructure.MemoryBanks.FirstOrDefault(x => x.Key == originalShiftValue);
 
                 foreach (var mbLists in memoryBanksLists)
@@ -920,7 +931,7 @@ namespace DeviceLayer
                             {
                                 int currentOffset = 0;
                                 int templeOffsetValue = mbLists.memoryBankParameterOffset - 4;
-                                int halt = result.Value.MemoryBankMajorVersion - 4;
+                                int halt = result.Value.MemoryBankMajorVersion - 6;
                                 if (mbId == "1900")
                                 {
                                     templeOffsetValue = mbLists.memoryBankParameterOffset - 5;
@@ -930,7 +941,7 @@ namespace DeviceLayer
 
                                 foreach (var memoryBank in mbLists.data)
                                 {
-                                    if (position <= halt)
+                                    if (position >= 0 && position <= halt)
                                     {
                                         deviceBytes[address + templeOffsetValue + currentOffset] = memoryBank;
                                     }
