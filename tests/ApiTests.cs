@@ -135,9 +135,14 @@ namespace DirectConfig.Tests
                 Assert.Equal(HttpStatusCode.Unauthorized, remote.GetAsync("server/v1/status").Result.StatusCode);
             }
 
-            var request = new HttpRequestMessage(HttpMethod.Get, "server/v1/status");
-            request.Headers.Add("Origin", "http://example.test");
-            Assert.Equal("*", client.SendAsync(request).Result.Headers.GetValues("Access-Control-Allow-Origin").Single());
+            // CORS headers go to the origins of the CorsOrigins setting only
+            foreach (string origin in new[] { "http://localhost", "http://example.test" })
+            {
+                var request = new HttpRequestMessage(HttpMethod.Get, "server/v1/status");
+                request.Headers.Add("Origin", origin);
+                HttpResponseMessage response = client.SendAsync(request).Result;
+                Assert.Equal(origin == "http://localhost" ? new[] { origin } : null, response.Headers.TryGetValues("Access-Control-Allow-Origin", out var allowed) ? allowed : null);
+            }
         }
 
         [Fact]

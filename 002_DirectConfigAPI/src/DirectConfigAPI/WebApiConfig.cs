@@ -2,6 +2,7 @@ using DirectConfigAPI.Filters;
 using log4net;
 using log4net.Config;
 using System;
+using System.Configuration;
 using System.Net.Http;
 using System.Web.Http;
 using System.Web.Http.Cors;
@@ -43,8 +44,8 @@ namespace DirectConfigAPI
             config.Services.Replace(typeof(ITraceWriter), new DirectConfigApiTracer());
             //Allow only local host to request
             config.Filters.Add(new LocalRequestOnlyAttribute());
-            // Enable CORS
-            var cors = new EnableCorsAttribute(origins: "*", headers: "*", methods: "*");
+            // Enable CORS for the origins of the CorsOrigins setting
+            var cors = new EnableCorsAttribute(origins: ConfigurationManager.AppSettings["CorsOrigins"], headers: "*", methods: "*");
             config.EnableCors(cors);
             // Web API routes
             config.MapHttpAttributeRoutes();

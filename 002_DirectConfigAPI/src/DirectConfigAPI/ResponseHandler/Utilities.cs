@@ -125,7 +125,7 @@ namespace DirectConfigAPI.ResponseHandler.Utilities
         public JsonModelBinder()
         {
             _settings = new JsonSerializerSettings();
-            _settings.TypeNameHandling = TypeNameHandling.Auto;
+            _settings.TypeNameHandling = TypeNameHandling.None;
             _settings.NullValueHandling = NullValueHandling.Ignore;
         }
 
