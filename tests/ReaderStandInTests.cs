@@ -35,6 +35,14 @@ namespace DirectConfig.Tests
             // the tag takes its write password only
             Assert.Equal(0, nfcReader.PresentPassword("02", "5A3C96E1"));
             Assert.NotEqual(0, nfcReader.PresentPassword("02", "00000000"));
+
+            // with the tag gone, reads fail
+            Environment.SetEnvironmentVariable(reader == "ST" ? "CR95HF_TAG_IMAGE" : "FEIG_TAG_IMAGE", "/nonexistent/tag.txt");
+            Assert.Equal(-1, content.ReadBytes(nfcReader));
+            if (reader == "ST")
+            {
+                Assert.Equal(-1, CR95HF_DLL.NFC_ReadBlocks("0046", "01"));
+            }
         }
 
         [Fact]

@@ -214,9 +214,9 @@ namespace NfcEepromFlashTool
 			bTagCmd[iPos++] = bCountAsciiToUse[0];
 			bTagCmd[iPos++] = bCountAsciiToUse[1];
 			ClearBuffer();
-			CR95HFDll_SendReceive(ref bTagCmd[0], ref bTagResponse[0]);
+			int iResult = CR95HFDll_SendReceive(ref bTagCmd[0], ref bTagResponse[0]);
 
-			return Convert.ToInt32(Encoding.UTF8.GetString(bTagResponse)[100]);
+			return iResult;
 		}
 		#endregion
 

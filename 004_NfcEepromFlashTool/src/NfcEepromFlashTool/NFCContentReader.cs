@@ -91,6 +91,10 @@ namespace NfcEepromFlashTool
                     }
                     Devicebytes = fileBuffer;
                 }
+                else
+                {
+                    return -1;
+                }
                 return 0;
             }
             catch
