@@ -16,7 +16,7 @@ namespace ReaderCommunication
         /// <param name="byteAddress">The byte address</param>
         /// <param name="byteOffset">The offset of the byte in its block</param>
         /// <returns>The block address</returns>
-        internal static int eq(int byteAddress, out int byteOffset)
+        internal static int GetBlockAddress(int byteAddress, out int byteOffset)
         {
             byteOffset = byteAddress % BYTES_PER_RF_BLOCK;
             return byteAddress / BYTES_PER_RF_BLOCK;
@@ -28,7 +28,7 @@ namespace ReaderCommunication
         /// <param name="byteOffset">The offset in the first block</param>
         /// <param name="numberOfBytes">The number of bytes</param>
         /// <returns>The number of blocks</returns>
-        internal static int eq(int byteOffset, int numberOfBytes)
+        internal static int GetNumberOfBlocks(int byteOffset, int numberOfBytes)
         {
             return (byteOffset + numberOfBytes + BYTES_PER_RF_BLOCK - 1) / BYTES_PER_RF_BLOCK;
         }
@@ -37,7 +37,7 @@ namespace ReaderCommunication
         /// Writes blocks to the device
         /// </summary>
         /// <returns>Whether all blocks were written</returns>
-        internal static bool eq(int blockAddress, int numberOfBlocks, byte[] data, IDriverNFCId deviceNfcId)
+        internal static bool WriteBlocks(int blockAddress, int numberOfBlocks, byte[] data, IDriverNFCId deviceNfcId)
         {
             for (int i = 0; i < numberOfBlocks; i++)
             {
@@ -54,7 +54,7 @@ namespace ReaderCommunication
         /// Reads blocks from the device
         /// </summary>
         /// <returns>Whether all blocks were read</returns>
-        internal static bool eq(int blockAddress, int numberOfBlocks, out byte[] data, IDriverNFCId deviceNfcId)
+        internal static bool ReadBlocks(int blockAddress, int numberOfBlocks, out byte[] data, IDriverNFCId deviceNfcId)
         {
             List<byte> bytes = new List<byte>();
             data = null;

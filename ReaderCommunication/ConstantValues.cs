@@ -14,7 +14,7 @@ namespace ReaderCommunication
             { 37, 460 },  // address of the second indirection (V5)
         };
 
-        internal static int nw(int id)
+        internal static int GetValue(int id)
         {
             return values[id];
         }
@@ -25,6 +25,6 @@ namespace ReaderCommunication
     /// </summary>
     internal static class Strings
     {
-        internal const string rp = "Modification of the dirty bit of index {0} not allowed";
+        internal const string DirtyBitModificationNotAllowed = "Modification of the dirty bit of index {0} not allowed";
     }
 }

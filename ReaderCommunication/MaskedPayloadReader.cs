@@ -1,26 +1,27 @@
 using System.IO;
+using System.IO.Compression;
 
 internal class MaskedPayloadReader
 {
-	public static MemoryStream ReadMaskedPayload(Stream x)
+	public static MemoryStream ReadMaskedPayload(Stream stream)
 	{
-		BinaryReader binaryReader = new BinaryReader(x);
+		BinaryReader binaryReader = new BinaryReader(stream);
 		binaryReader.ReadBoolean();
-		bool c = binaryReader.ReadBoolean();
-		int num = binaryReader.ReadUInt16();
-		byte[] array = new byte[num];
-		binaryReader.Read(array, 0, num);
+		bool compressed = binaryReader.ReadBoolean();
+		int length = binaryReader.ReadUInt16();
+		byte[] maskedBytes = new byte[length];
+		binaryReader.Read(maskedBytes, 0, length);
 		byte[] key = new byte[4];
 		binaryReader.Read(key, 0, 4);
-		for (int num4 = 0; num4 < num; num4++)
+		for (int i = 0; i < length; i++)
 		{
-			array[num4] ^= key[num4 % 4];
+			maskedBytes[i] ^= key[i % 4];
 		}
-		new BinaryReader(new MemoryStream(array, writable: false)).ReadString();
+		new BinaryReader(new MemoryStream(maskedBytes, writable: false)).ReadString();
 		MemoryStream memoryStream = new MemoryStream();
-		if (c)
+		if (compressed)
 		{
-			StringTable.mp(binaryReader.BaseStream, memoryStream);
+			new DeflateStream(binaryReader.BaseStream, CompressionMode.Decompress, leaveOpen: true).CopyTo(memoryStream);
 		}
 		else
 		{
@@ -30,13 +31,13 @@ internal class MaskedPayloadReader
 		return memoryStream;
 	}
 
-	private static void CopyStream(Stream x, Stream s)
+	private static void CopyStream(Stream source, Stream destination)
 	{
-		byte[] array = new byte[4096];
+		byte[] buffer = new byte[4096];
 		int count;
-		while ((count = x.Read(array, 0, array.Length)) > 0)
+		while ((count = source.Read(buffer, 0, buffer.Length)) > 0)
 		{
-			s.Write(array, 0, count);
+			destination.Write(buffer, 0, count);
 		}
 	}
 }

@@ -42,7 +42,7 @@ namespace ReaderCommunication
         /// <param name="receivedData">The header sector, followed by the indirected header bytes</param>
         /// <param name="maxNumberOfMemoryBanksSector1">The number of memory banks sector 1 can hold</param>
         /// <returns>The memory bank handler of the layout</returns>
-        internal NfcMemoryBankHandler ei(IDriverNFCId deviceNfcId, byte[] receivedData, int maxNumberOfMemoryBanksSector1)
+        internal NfcMemoryBankHandler Create(IDriverNFCId deviceNfcId, byte[] receivedData, int maxNumberOfMemoryBanksSector1)
         {
             this.CreateDataStructure();
             this.ParseHeader(receivedData);

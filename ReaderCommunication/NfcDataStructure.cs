@@ -25,7 +25,7 @@ namespace ReaderCommunication
         /// <summary>
         /// Gets a memory bank by its identifier
         /// </summary>
-        public bool dm(ushort memoryBankId, out MemoryBank memoryBank)
+        public bool TryGetMemoryBank(ushort memoryBankId, out MemoryBank memoryBank)
         {
             return this.MemoryBanks.TryGetValue(memoryBankId, out memoryBank);
         }
@@ -33,7 +33,7 @@ namespace ReaderCommunication
         /// <summary>
         /// Gets the identifier of the memory bank that owns a dirty bit index
         /// </summary>
-        public bool dm(int dirtyBitIndex, out ushort memoryBankId)
+        public bool TryGetMemoryBankId(int dirtyBitIndex, out ushort memoryBankId)
         {
             KeyValuePair<ushort, MemoryBank> memoryBank = this.MemoryBanks.FirstOrDefault(mb => mb.Value.DirtyBitIndex == dirtyBitIndex);
             memoryBankId = memoryBank.Key;

@@ -161,7 +161,7 @@ namespace ReaderCommunication
 
                 if (byteAddress < 0)
                 {
-                    throw new InvalidOperationException(string.Format(Strings.rp, index) /* modification of index not allowed */);
+                    throw new InvalidOperationException(string.Format(Strings.DirtyBitModificationNotAllowed, index));
                 }
 
                 this.NfcDataStructure.DeviceDirtyBytes[byteAddress] |= (byte)(1 << bitnumber);
@@ -177,12 +177,12 @@ namespace ReaderCommunication
         private CommunicationResult WriteAndVerifyDirtyBytes()
         {
             byte[] originalDirtyBytes = this.NfcDataStructure.MultiOneDirtyBytes;
-            if (!AddressCalculator.eq(33, 1, originalDirtyBytes, this._deviceNfcId))
+            if (!AddressCalculator.WriteBlocks(33, 1, originalDirtyBytes, this._deviceNfcId))
             {
                 return new CommunicationResult(ResultValue.CommunicationError);
             }
 
-            if (!AddressCalculator.eq(33, 1, out byte[] readDirtyBytes, this._deviceNfcId))
+            if (!AddressCalculator.ReadBlocks(33, 1, out byte[] readDirtyBytes, this._deviceNfcId))
             {
                 return new CommunicationResult(ResultValue.CommunicationError);
             }
@@ -313,7 +313,7 @@ namespace ReaderCommunication
 
             foreach (int index in indices)
             {
-                if (this.NfcDataStructure.dm(index, out ushort memoryBankId))
+                if (this.NfcDataStructure.TryGetMemoryBankId(index, out ushort memoryBankId))
                 {
                     memoryBankIds.Add(memoryBankId);
                 }

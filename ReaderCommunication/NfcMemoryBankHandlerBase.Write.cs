@@ -18,7 +18,7 @@ internal partial class NfcMemoryBankHandlerBase
         indices = new List<int>();
         foreach (var memoryBankId in memoryBankIds)
         {
-            if (!this.NfcDataStructure.dm(memoryBankId, out MemoryBank memoryBank))
+            if (!this.NfcDataStructure.TryGetMemoryBank(memoryBankId, out MemoryBank memoryBank))
             {
                 continue;
             }

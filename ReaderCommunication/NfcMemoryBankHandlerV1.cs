@@ -33,7 +33,7 @@ internal sealed class NfcMemoryBankHandlerV1 : NfcMemoryBankHandler
         indices = new List<int>();
         foreach (var memoryBankId in memoryBankIds)
         {
-            if (!this._nfcDataStructureV1.dm(memoryBankId, out MemoryBank memoryBank))
+            if (!this._nfcDataStructureV1.TryGetMemoryBank(memoryBankId, out MemoryBank memoryBank))
             {
                 continue;
             }

@@ -25,7 +25,7 @@ internal class NfcMemoryBankHandlerV2 : NfcMemoryBankHandlerBase
         indices = new List<int>();
         foreach (var memoryBankId in memoryBankIds)
         {
-            if (!this._nfcDataStructureV2.dm(memoryBankId, out MemoryBank memoryBank))
+            if (!this._nfcDataStructureV2.TryGetMemoryBank(memoryBankId, out MemoryBank memoryBank))
             {
                 continue;
             }

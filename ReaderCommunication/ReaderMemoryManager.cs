@@ -1,4 +1,3 @@
-#nullable disable
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -9,10 +8,10 @@ namespace ReaderCommunication
 {
   public class ReaderMemoryManager : INfcMemoryManager
   {
-    private const int RF_BLOCK_ADDRESS_SECTOR_1 = 32 /*0x20*/;
-    private const int RF_BLOCK_ADDRESS_PER_SECTOR_AMOUNT = 32 /*0x20*/;
+    private const int RF_BLOCK_ADDRESS_SECTOR_1 = 32;
+    private const int RF_BLOCK_ADDRESS_PER_SECTOR_AMOUNT = 32;
     private const int BYTES_PER_RF_BLOCK = 4;
-    private const int BYTES_PER_RF_SECTOR = 128 /*0x80*/;
+    private const int BYTES_PER_RF_SECTOR = 128;
     private const int HEADER_VERSION_ADDRESS = 1;
     private const int MAX_NUMBER_OF_MEMORYBANKS_ADDRESS = 3;
     private const int INDIRECTION_ADDRESS = 120;
@@ -21,12 +20,12 @@ namespace ReaderCommunication
     private const int MEMORYBANK_INDIRECTION_ADDRESS_OFFSET = 2;
     private const int MEMORYBANK_INDIRECTION_BYTES_TO_READ_OFFSET = 4;
     private const int HEADER_MEMORYBANK_LENGTH = 6;
-    private const int MAX_HEADER_LENGTH_SECTOR_1 = 128 /*0x80*/;
+    private const int MAX_HEADER_LENGTH_SECTOR_1 = 128;
     private const int MAX_HEADER_VERSION = 5;
     private const int MAX_NUMBER_OF_MEMORYBANKS_SECTOR1 = 19;
     private const int INDIRECTION_ADDRESS_V5 = 117;
     private const int INDIRECTION_BYTES_TO_READ_ADDRESS_V5 = 119;
-    private const int MAX_HEADER_LENGTH_SECTOR_1_V5 = 128 /*0x80*/;
+    private const int MAX_HEADER_LENGTH_SECTOR_1_V5 = 128;
     private const int HEADER_MEMORYBANK_LENGTH_V5 = 7;
     private const int MAX_NUMBER_OF_MEMORYBANKS_SECTOR1_V5 = 16;
     private const int ODM_ID_ADDRESS_V4_V5 = 8;
@@ -51,19 +50,19 @@ namespace ReaderCommunication
 
     public int? ReadMemoryBankLayout(byte[] devicebytes)
     {
-      byte[] buffer = devicebytes.Skip<byte>(RF_BLOCK_ADDRESS_SECTOR_1 * BYTES_PER_RF_BLOCK).Take<byte>(BYTES_PER_RF_SECTOR).ToArray<byte>();
-      int headerVersion = (int) buffer[HEADER_VERSION_ADDRESS];
+      byte[] buffer = devicebytes.Skip(RF_BLOCK_ADDRESS_SECTOR_1 * BYTES_PER_RF_BLOCK).Take(BYTES_PER_RF_SECTOR).ToArray();
+      int headerVersion = buffer[HEADER_VERSION_ADDRESS];
       if (headerVersion > MAX_HEADER_VERSION)
-        return new int?();
-      if (headerVersion == 4 && (int) buffer[MAX_NUMBER_OF_MEMORYBANKS_ADDRESS] > MAX_NUMBER_OF_MEMORYBANKS_SECTOR1)
+        return null;
+      if (headerVersion == 4 && buffer[MAX_NUMBER_OF_MEMORYBANKS_ADDRESS] > MAX_NUMBER_OF_MEMORYBANKS_SECTOR1)
       {
         if (!this.ReadIndirectedHeader(ref buffer, INDIRECTION_ADDRESS, INDIRECTION_BYTES_TO_READ_ADDRESS, MAX_HEADER_LENGTH_SECTOR_1, HEADER_MEMORYBANK_LENGTH, devicebytes))
-          return new int?();
+          return null;
       }
-      else if (headerVersion > 4 && (int) buffer[MAX_NUMBER_OF_MEMORYBANKS_ADDRESS] > MAX_NUMBER_OF_MEMORYBANKS_SECTOR1_V5)
+      else if (headerVersion > 4 && buffer[MAX_NUMBER_OF_MEMORYBANKS_ADDRESS] > MAX_NUMBER_OF_MEMORYBANKS_SECTOR1_V5)
       {
         if (!this.ReadIndirectedHeader(ref buffer, INDIRECTION_ADDRESS_V5, INDIRECTION_BYTES_TO_READ_ADDRESS_V5, MAX_HEADER_LENGTH_SECTOR_1_V5, HEADER_MEMORYBANK_LENGTH_V5, devicebytes))
-          return new int?();
+          return null;
       }
       try
       {
@@ -71,13 +70,13 @@ namespace ReaderCommunication
       }
       catch (ArgumentException)
       {
-        return new int?();
+        return null;
       }
       catch (NotSupportedException)
       {
-        return new int?();
+        return null;
       }
-      return new int?(headerVersion);
+      return headerVersion;
     }
 
     public bool ValidateMultiOneDirtyBytes(out List<ushort> invalidMemorybankIds)
@@ -87,8 +86,8 @@ namespace ReaderCommunication
         return false;
       List<ushort> invalidIds;
       bool isValid = this.NfcMemoryBankHandler.TryFindInvalidMemoryBanks(out invalidIds);
-      if (invalidIds.Any<ushort>())
-        invalidMemorybankIds.AddRange((IEnumerable<ushort>) invalidIds);
+      if (invalidIds.Any())
+        invalidMemorybankIds.AddRange(invalidIds);
       return isValid;
     }
 
@@ -96,28 +95,28 @@ namespace ReaderCommunication
     {
       int maxNumberOfMemoryBanksSector1 = MAX_NUMBER_OF_MEMORYBANKS_SECTOR1;
       MemoryBankFactory memoryBankFactory;
-      switch ((int) receivedData[HEADER_VERSION_ADDRESS])
+      switch (receivedData[HEADER_VERSION_ADDRESS])
       {
         case 1:
-          memoryBankFactory = new V1ReaderProtocol();
+          memoryBankFactory = new MemoryBankFactoryV1();
           break;
         case 2:
-          memoryBankFactory = new V2ReaderProtocol();
+          memoryBankFactory = new MemoryBankFactoryV2();
           break;
         case 3:
-          memoryBankFactory = new V3ReaderProtocol();
+          memoryBankFactory = new MemoryBankFactoryV3();
           break;
         case 4:
-          memoryBankFactory = new V4ReaderProtocol();
+          memoryBankFactory = new MemoryBankFactoryV4();
           break;
         case 5:
           maxNumberOfMemoryBanksSector1 = MAX_NUMBER_OF_MEMORYBANKS_SECTOR1_V5;
-          memoryBankFactory = new V5ReaderProtocol();
+          memoryBankFactory = new MemoryBankFactoryV5();
           break;
         default:
           throw new NotSupportedException();
       }
-      this.NfcMemoryBankHandler = memoryBankFactory.ei(this._deviceNfcId, receivedData, maxNumberOfMemoryBanksSector1);
+      this.NfcMemoryBankHandler = memoryBankFactory.Create(this._deviceNfcId, receivedData, maxNumberOfMemoryBanksSector1);
     }
 
     private byte[] ReadBytes(int addressToRead, int numberOfBytesToRead, byte[] devicebytes)
@@ -125,10 +124,10 @@ namespace ReaderCommunication
       try
       {
         int byteOffset;
-        AddressCalculator.eq(addressToRead, out byteOffset);
-        int numberOfBlocks = AddressCalculator.eq(byteOffset, numberOfBytesToRead);
-        byte[] blockBytes = devicebytes.Skip<byte>(addressToRead).Take<byte>(numberOfBlocks * BYTES_PER_RF_BLOCK).ToArray<byte>();
-        return blockBytes.Skip<byte>(byteOffset).Take<byte>(numberOfBytesToRead).ToArray<byte>();
+        AddressCalculator.GetBlockAddress(addressToRead, out byteOffset);
+        int numberOfBlocks = AddressCalculator.GetNumberOfBlocks(byteOffset, numberOfBytesToRead);
+        byte[] blockBytes = devicebytes.Skip(addressToRead).Take(numberOfBlocks * BYTES_PER_RF_BLOCK).ToArray();
+        return blockBytes.Skip(byteOffset).Take(numberOfBytesToRead).ToArray();
       }
       catch
       {
@@ -143,14 +142,14 @@ namespace ReaderCommunication
       out int bytesToRead)
     {
       int lastMemoryBankOffset = (receivedData.Length / bytePerMemorybank - 1) * bytePerMemorybank;
-      if ((int) receivedData[lastMemoryBankOffset] != ConstantValues.nw(13))
+      if (receivedData[lastMemoryBankOffset] != ConstantValues.GetValue(13))
       {
         indirectionAddress = -1;
         bytesToRead = -1;
         return false;
       }
-      indirectionAddress = (int) receivedData[lastMemoryBankOffset + MEMORYBANK_INDIRECTION_ADDRESS_OFFSET];
-      bytesToRead = (int) receivedData[lastMemoryBankOffset + MEMORYBANK_INDIRECTION_BYTES_TO_READ_OFFSET];
+      indirectionAddress = receivedData[lastMemoryBankOffset + MEMORYBANK_INDIRECTION_ADDRESS_OFFSET];
+      bytesToRead = receivedData[lastMemoryBankOffset + MEMORYBANK_INDIRECTION_BYTES_TO_READ_OFFSET];
       return true;
     }
 
@@ -162,17 +161,17 @@ namespace ReaderCommunication
       int headerMemorybankLength,
       byte[] devicebytes)
     {
-      int indirectionAddress = (int) buffer[indirectionAddr] << 8 | (int) buffer[indirectionAddr + 1];
-      int bytesToRead = (int) buffer[indirectionBytesToReadAddr];
+      int indirectionAddress = buffer[indirectionAddr] << 8 | buffer[indirectionAddr + 1];
+      int bytesToRead = buffer[indirectionBytesToReadAddr];
       try
       {
         byte[] bytesFromDevice = this.ReadBytes(indirectionAddress, bytesToRead - MEMORYBANK_HEADER_OVERHEAD, devicebytes);
-        buffer = buffer.Take<byte>(maxHeaderLengthSector1).ToArray<byte>();
-        buffer = buffer.Concat<byte>(bytesFromDevice).ToArray<byte>();
+        buffer = buffer.Take(maxHeaderLengthSector1).ToArray();
+        buffer = buffer.Concat(bytesFromDevice).ToArray();
         while (this.TryGetIndirection(bytesFromDevice, headerMemorybankLength, out indirectionAddress, out bytesToRead))
         {
-          bytesFromDevice = this.ReadBytes(ConstantValues.nw(37), bytesToRead - MEMORYBANK_HEADER_OVERHEAD, devicebytes);
-          buffer = buffer.Concat<byte>(bytesFromDevice).ToArray<byte>();
+          bytesFromDevice = this.ReadBytes(ConstantValues.GetValue(37), bytesToRead - MEMORYBANK_HEADER_OVERHEAD, devicebytes);
+          buffer = buffer.Concat(bytesFromDevice).ToArray();
         }
         return true;
       }
@@ -186,7 +185,7 @@ namespace ReaderCommunication
     {
       int odmId = 0;
       if (headerVersion > 3 && bufferedDataStructure.Length >= ODM_ID_ADDRESS_V4_V5)
-        odmId = (int) bufferedDataStructure[ODM_ID_ADDRESS_V4_V5] & ConstantValues.nw(27);
+        odmId = bufferedDataStructure[ODM_ID_ADDRESS_V4_V5] & ConstantValues.GetValue(27);
       this._deviceNfcId.SetOdmId(odmId);
     }
   }

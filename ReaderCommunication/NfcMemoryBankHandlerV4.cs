@@ -1,8 +1,7 @@
-#nullable disable
 using System.Collections.Generic;
 using ReaderCommunication;
 
-internal class DirtyBitReaderV4(
+internal class NfcMemoryBankHandlerV4(
   IDriverNFCId deviceNfcId,
   NfcDataStructureV4 nfcDataStructureV4)
   : NfcMemoryBankHandlerBase(deviceNfcId, nfcDataStructureV4)
@@ -17,7 +16,7 @@ internal class DirtyBitReaderV4(
     foreach (ushort memoryBankId in memoryBankIds)
     {
       MemoryBank memoryBank;
-      if (this._nfcDataStructureV4.dm(memoryBankId, out memoryBank))
+      if (this._nfcDataStructureV4.TryGetMemoryBank(memoryBankId, out memoryBank))
       {
         if (memoryBank.DirtyBitIndex.HasValue)
           indices.Add(memoryBank.DirtyBitIndex.Value);

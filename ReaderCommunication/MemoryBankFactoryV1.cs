@@ -1,15 +1,15 @@
 using ReaderCommunication;
 
-internal class V1ReaderProtocol : MemoryBankFactory
+internal class MemoryBankFactoryV1 : MemoryBankFactory
 {
-	internal V1ReaderProtocol()
+	internal MemoryBankFactoryV1()
 	{
 		NewDataStructure = 14;
 	}
 
 	protected override void CreateDataStructure()
 	{
-		nfcDataStructure = (NfcDataStructure)new NfcDataStructureV1();
+		nfcDataStructure = new NfcDataStructureV1();
 	}
 
 	protected override void ParseHeader(byte[] receivedData)

@@ -1,15 +1,15 @@
 using ReaderCommunication;
 
-internal class V4ReaderProtocol : V3ReaderProtocol
+internal class MemoryBankFactoryV4 : MemoryBankFactoryV3
 {
-	internal V4ReaderProtocol()
+	internal MemoryBankFactoryV4()
 	{
 		NewDataStructure = 13;
 	}
 
 	protected override void CreateDataStructure()
 	{
-		nfcDataStructure = (NfcDataStructure)new NfcDataStructureV4();
+		nfcDataStructure = new NfcDataStructureV4();
 	}
 
 	protected override void ParseSizeFields(byte[] receivedData)
@@ -51,6 +51,6 @@ internal class V4ReaderProtocol : V3ReaderProtocol
 
 	protected override NfcMemoryBankHandler CreateMemoryBankHandler(IDriverNFCId deviceNfcId)
 	{
-		return new DirtyBitReaderV4(deviceNfcId, (NfcDataStructureV4)nfcDataStructure);
+		return new NfcMemoryBankHandlerV4(deviceNfcId, (NfcDataStructureV4)nfcDataStructure);
 	}
 }

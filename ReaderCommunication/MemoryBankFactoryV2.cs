@@ -1,16 +1,16 @@
 using System.Collections.Generic;
 using ReaderCommunication;
 
-internal class V2ReaderProtocol : V1ReaderProtocol
+internal class MemoryBankFactoryV2 : MemoryBankFactoryV1
 {
-	internal V2ReaderProtocol()
+	internal MemoryBankFactoryV2()
 	{
 		NewDataStructure = 23;
 	}
 
 	protected override void CreateDataStructure()
 	{
-		nfcDataStructure = (NfcDataStructure)new NfcDataStructureV2();
+		nfcDataStructure = new NfcDataStructureV2();
 	}
 
 	protected override void ParseSizeFields(byte[] receivedData)

@@ -2,9 +2,9 @@ using System.Collections.Generic;
 using System.Linq;
 using ReaderCommunication;
 
-internal class V5ReaderProtocol : V4ReaderProtocol
+internal class MemoryBankFactoryV5 : MemoryBankFactoryV4
 {
-	internal V5ReaderProtocol()
+	internal MemoryBankFactoryV5()
 	{
 		NewDataStructure = 13;
 		MaxAllowedMemoryBanks = 19;
@@ -12,7 +12,7 @@ internal class V5ReaderProtocol : V4ReaderProtocol
 
 	protected override void CreateDataStructure()
 	{
-		nfcDataStructure = (NfcDataStructure)new NfcDataStructureV5();
+		nfcDataStructure = new NfcDataStructureV5();
 	}
 
 	protected override void ParseMemoryBanks(byte[] receivedData)
@@ -72,6 +72,6 @@ internal class V5ReaderProtocol : V4ReaderProtocol
 
 	protected override NfcMemoryBankHandler CreateMemoryBankHandler(IDriverNFCId deviceNfcId)
 	{
-		return new DirtyBitReaderV5(deviceNfcId, (NfcDataStructureV5)nfcDataStructure);
+		return new NfcMemoryBankHandlerV5(deviceNfcId, (NfcDataStructureV5)nfcDataStructure);
 	}
 }
