@@ -4,17 +4,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 
-public struct SystemInfo
-{
-	public bool blInfoOK;
-	public string sUid;
-	public byte bDSFID;
-	public byte bAFI;
-	public ushort usMemSize;
-	public byte bBlockSize;
-	public byte bIC;
-};
-
 
 namespace NfcEepromFlashTool
 {
@@ -66,7 +55,6 @@ namespace NfcEepromFlashTool
 
 			ClearBuffer();
 			iErr = CR95HFDll_GetDLLrev(ref bTagResponse[0]);
-			if (iErr == 0) { var text = Encoding.UTF8.GetString(bTagResponse); }
 
 			iErr = CR95HFDLL_USBhandlecheck();
 			if (iErr != 0) 
@@ -78,7 +66,6 @@ namespace NfcEepromFlashTool
 			{
 				ClearBuffer();
 				iErr = CR95HFDll_essai(ref bTagResponse[0]);
-				if (iErr == 0) { var text = Encoding.UTF8.GetString(bTagResponse); }
 											
 				if (iErr == 0) 
 				{
@@ -87,7 +74,6 @@ namespace NfcEepromFlashTool
 						Byte[] sProToSelect = { 0x30, 0x31, 0x30, 0x44 };     // 0x01, 0x0D
 						ClearBuffer();
 						iErr = CR95HFDll_Select(ref sProToSelect[0], ref bTagResponse[0]);
-						if (iErr == 0) { var text = Encoding.UTF8.GetString(bTagResponse); }
 					}
 				}
 			}
@@ -294,7 +280,6 @@ namespace NfcEepromFlashTool
 
 			ClearBuffer();
 			int iResult = CR95HFDll_SendReceive(ref bTagCmd[0], ref bTagResponse[0]);
-			if (iResult == 0) { var text = Encoding.UTF8.GetString(bTagResponse); }
 			return iResult;
 		}
 		#endregion
