@@ -79,7 +79,6 @@ namespace DeviceLayer
         {
             try
             {
-                string errorMsg = string.Empty;
                 bool isWriteHeaderNoted;
                 DeviceList EepromDataPayload = digitalTwin.GetBytes(deviceId.deviceNfcId);
                 deviceId.fileBytes = EepromDataPayload.fileBytes;
@@ -249,27 +248,27 @@ namespace DeviceLayer
                             int payloadStart = 0;
                             if (memoryBankInfo.memoryBankVersion == ResourceStrings.GetString(37996) || memoryBankInfo.memoryBankVersion == ResourceStrings.GetString(37993))
                             {
-                                nameStart = ConfigConstants.pc(6);
-                                payloadStart = ConfigConstants.pc(7);
+                                nameStart = ConfigConstants.GetValue(6);
+                                payloadStart = ConfigConstants.GetValue(7);
                             }
                             else if (memoryBankInfo.memoryBankVersion == ResourceStrings.GetString(37986) || memoryBankInfo.memoryBankVersion == ResourceStrings.GetString(38015))
                             {
-                                nameStart = ConfigConstants.pc(8);
-                                payloadStart = ConfigConstants.pc(9);
+                                nameStart = ConfigConstants.GetValue(8);
+                                payloadStart = ConfigConstants.GetValue(9);
                             }
-                            string deviceName = System.Text.Encoding.Default.GetString(Enumerable.ToArray(Enumerable.Take(Enumerable.Skip(memoryBankInfo.payload, nameStart), ConfigConstants.pc(10)))).Replace(ResourceStrings.GetString(38008), string.Empty);
-                            byte[] header = Enumerable.Take(Enumerable.Skip(memoryBankInfo.payload, payloadStart), ConfigConstants.pc(11)).ToArray();
-                            StringBuilder NdefRecord12NcString = new StringBuilder(header.Length * 2);
+                            string deviceName = Encoding.Default.GetString(memoryBankInfo.payload.Skip(nameStart).Take(ConfigConstants.GetValue(10)).ToArray()).Replace(ResourceStrings.GetString(38008), string.Empty);
+                            byte[] header = memoryBankInfo.payload.Skip(payloadStart).Take(ConfigConstants.GetValue(11)).ToArray();
+                            StringBuilder device12ncString = new StringBuilder(header.Length * 2);
 
-                            foreach (byte ndefRecord in header)
+                            foreach (byte headerByte in header)
                             {
-                                NdefRecord12NcString.AppendFormat(ResourceStrings.GetString(38006), ndefRecord);
+                                device12ncString.AppendFormat(ResourceStrings.GetString(38006), headerByte);
                             }
                             deviceInfo = new NfcDeviceProperty()
                             {
                                 deviceName = deviceName,
                                 deviceSwVersion = memoryBankInfo.payload[0] + ResourceStrings.GetString(38001) + memoryBankInfo.payload[1],
-                                device12nc = NdefRecord12NcString.ToString(),
+                                device12nc = device12ncString.ToString(),
                             };
                         }
                     }

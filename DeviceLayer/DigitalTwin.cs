@@ -32,9 +32,9 @@ namespace DeviceLayer
                     return list;
                 }
 
-                var x = reader.UnlockNFCContent(device.peripheralId, device.peripheralType);
+                var readResult = reader.UnlockNFCContent(device.peripheralId, device.peripheralType);
 
-                if (x != -1)
+                if (readResult != -1)
                 {
                     list.deviceNfcId = NFCContentReader.DevicenfcReaderUid;
                     list.fileBytes = NFCContentReader.Devicebytes;
@@ -63,7 +63,7 @@ namespace DeviceLayer
         /// <returns>return device bytes</returns>
         public DeviceList GetBytes(string deviceId)
         {
-            IDigitalTwin ddto = null;
+            IDigitalTwin twinDevice = null;
             DeviceList device = new DeviceList();
             try
             {
@@ -71,11 +71,11 @@ namespace DeviceLayer
                 {
                     if (digitalTwinList.Where(x => x.DeviceNfcId == deviceId).Count() > 0)
                     {
-                        ddto = digitalTwinList.Where(x => x.DeviceNfcId == deviceId).FirstOrDefault();
-                        if (ddto != null)
+                        twinDevice = digitalTwinList.Where(x => x.DeviceNfcId == deviceId).FirstOrDefault();
+                        if (twinDevice != null)
                         {
-                            device.deviceNfcId = ddto.DeviceNfcId;
-                            device.fileBytes = ddto.Devicebytes;
+                            device.deviceNfcId = twinDevice.DeviceNfcId;
+                            device.fileBytes = twinDevice.Devicebytes;
                         }
                     }
                 }
@@ -131,19 +131,19 @@ namespace DeviceLayer
                     int i = batchItemAddress * 4;
 
                     int arraylength;
-                    byte[] byteaddress;
+                    byte[] payloadBytes;
                     int k;
 
                     arraylength = batchItemPayload.Length;
-                    byteaddress = new byte[arraylength / 2];
+                    payloadBytes = new byte[arraylength / 2];
 
                     for (k = 0; k < arraylength; k += 2)
                     {
-                        byteaddress[k / 2] = Convert.ToByte(batchItemPayload.Substring(k, 2), 16);
+                        payloadBytes[k / 2] = Convert.ToByte(batchItemPayload.Substring(k, 2), 16);
 
                     }
 
-                    foreach (byte b in byteaddress)
+                    foreach (byte b in payloadBytes)
                     {
                         deviceList.fileBytes[i] = b;
                         i++;
@@ -170,12 +170,12 @@ namespace DeviceLayer
         /// <param name="deviceNfcId">device id </param>
         public void RemoveDigitalTwinDeviceDetails(string deviceNfcId)
         {
-            IDigitalTwin dtw = null;
-            dtw = digitalTwinList.Where(x => x.DeviceNfcId == deviceNfcId).FirstOrDefault();
+            IDigitalTwin twinDevice = null;
+            twinDevice = digitalTwinList.Where(x => x.DeviceNfcId == deviceNfcId).FirstOrDefault();
 
-            if (dtw != null)
+            if (twinDevice != null)
             {
-                digitalTwinList.Remove(dtw);
+                digitalTwinList.Remove(twinDevice);
             }
         }
         #endregion

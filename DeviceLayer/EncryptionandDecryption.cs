@@ -95,14 +95,13 @@ namespace DeviceLayer
             {
                 byte[] key1 = Encoding.ASCII.GetBytes(key);
                 byte[] sha256text = Sha256(deviceProperty);
-                var v = new List<byte>();
-                var t = sha256text.Take(16);
-                v.AddRange(t);
+                var ivBytes = new List<byte>();
+                ivBytes.AddRange(sha256text.Take(16));
 
                 var toDecrypText = Convert.FromBase64String(toDecrypt);
-                byte[] b;
+                byte[] decryptedBytes;
 
-                string iv64 = Convert.ToBase64String(v.ToArray());
+                string iv64 = Convert.ToBase64String(ivBytes.ToArray());
 
                 if (deviceProperty.iv != iv64)
                     return aesforDecrypte = new AesforDecrypte { decryptedtext = "IV OF PAYLOAD DONT MATCH" };
@@ -112,13 +111,12 @@ namespace DeviceLayer
                     aes.Mode = CipherMode.CBC;
                     aes.Padding = PaddingMode.None;
                     aes.Key = key1;
-                    aes.IV = v.ToArray();
+                    aes.IV = ivBytes.ToArray();
                     ICryptoTransform decryptTransform = aes.CreateDecryptor();
-                    b = decryptTransform.TransformFinalBlock(toDecrypText, 0, toDecrypText.Length);
+                    decryptedBytes = decryptTransform.TransformFinalBlock(toDecrypText, 0, toDecrypText.Length);
                 }
 
-                var decryptInput = RemovePadding(b);
-                string decryptedtext = Encoding.UTF8.GetString(b).TrimEnd('\0');
+                string decryptedtext = Encoding.UTF8.GetString(decryptedBytes).TrimEnd('\0');
 
                 aesforDecrypte = new AesforDecrypte
                 {

@@ -18,7 +18,6 @@ namespace DeviceLayer
         private static List<INfcContentProperties> nfcContentDeviceList = new List<INfcContentProperties>();
         private DigitalTwin digitalTwin = new DigitalTwin();
         private AccessController accessController = new AccessController();
-        private List<IProperties> membanklist = new List<IProperties>();
         private NfcDataStructure _dataStructure;
         private int? nfcheaderVersion = 0;
         private INfcMemoryManager _memoryManager;
@@ -143,7 +142,7 @@ namespace DeviceLayer
                                     {
                                         var corruptBank = new MemoryBankCorruptProperties()
                                         {
-                                            memoryBankId = UpdateMbqAll(memoryBank.Key),
+                                            memoryBankId = GetMemoryBankId(memoryBank.Key),
                                         };
                                         corruptBanks.Add(corruptBank);
                                     }
@@ -373,7 +372,7 @@ namespace DeviceLayer
 
                 if (_dataStructure.MemoryBanks.Where(memoryBank => memoryBank.Key == ushort.Parse(originalId.ToString())).Count() != 0)
                 {
-                    var writeableBankList = UpdateMbqAll(deviceId.deviceNfcId, mbversionandPayload);
+                    var writeableBankList = GetMemoryBanksToUpdate(deviceId.deviceNfcId, mbversionandPayload);
 
                     if (writeableBankList != null && writeableBankList.Count > 0)
                     {
@@ -392,14 +391,14 @@ namespace DeviceLayer
                             memoryBanks = _dataStructure.MemoryBanks.FirstOrDefault(memoryBank => memoryBank.Key == originalId);
                         }
 
-                        int memoryBankNfcVersion;
-                        memoryBankNfcVersion = memoryBanks.Value.MemoryBankMajorVersion - 5;
+                        int memoryBankSize;
+                        memoryBankSize = memoryBanks.Value.MemoryBankMajorVersion - 5;
                         if (memoryBanks.Key == 14)
                         {
-                            memoryBankNfcVersion = memoryBanks.Value.MemoryBankMajorVersion - 2;
+                            memoryBankSize = memoryBanks.Value.MemoryBankMajorVersion - 2;
                         }
 
-                        memoryBanks.Value.Payloads = deviceId.fileBytes.Skip(memoryBanks.Value.MemoryAddressInLayout).Take(memoryBankNfcVersion).ToArray();
+                        memoryBanks.Value.Payloads = deviceId.fileBytes.Skip(memoryBanks.Value.MemoryAddressInLayout).Take(memoryBankSize).ToArray();
 
                         if (mbversionandPayload.payload != null)
                         {
@@ -425,12 +424,12 @@ namespace DeviceLayer
                         }
 
                         _nfcMemoryBankHandler.UnsetMultiOneDirtyBits(null, _memoryBankList);
-                        var MO = _nfcMemoryBankHandler.NfcDataStructure.MultiOneDirtyBytes;
-                        WriteDataToDeviceFileBytes(MO_DIRTY_BYTES_BLOCK_ADDRESS, MO.Length, MO);
+                        var moDirtyBytes = _nfcMemoryBankHandler.NfcDataStructure.MultiOneDirtyBytes;
+                        WriteDataToDeviceFileBytes(MO_DIRTY_BYTES_BLOCK_ADDRESS, moDirtyBytes.Length, moDirtyBytes);
 
                         _nfcMemoryBankHandler.SetDeviceDirtyBit(_memoryBankList);
-                        var Device = _nfcMemoryBankHandler.NfcDataStructure.DeviceDirtyBytes;
-                        WriteDataToDeviceFileBytes(DIRTY_BYTES_BLOCK_ADDRESS, Device.Length, Device);
+                        var deviceDirtyBytes = _nfcMemoryBankHandler.NfcDataStructure.DeviceDirtyBytes;
+                        WriteDataToDeviceFileBytes(DIRTY_BYTES_BLOCK_ADDRESS, deviceDirtyBytes.Length, deviceDirtyBytes);
 
                         var resultFlag = this.digitalTwin.ExecuteBatch(this.batch, deviceId, iNfcReader);
 
@@ -479,7 +478,7 @@ namespace DeviceLayer
 
                 var accessStatus = accessController.UnlockWriteNFCContent(iNfcReader, deviceId.peripheralType);
 
-                var writeableBankList = UpdateMbqAll(deviceId.deviceNfcId, memoryBanksLists);
+                var writeableBankList = GetMemoryBanksToUpdate(deviceId.deviceNfcId, memoryBanksLists);
 
                 if (writeableBankList != null && writeableBankList.Count > 0)
                 {
@@ -500,16 +499,16 @@ namespace DeviceLayer
                             memoryBanks = _dataStructure.MemoryBanks.FirstOrDefault(memoryBank => memoryBank.Key == updateMemoryBank);
                         }
 
-                        int memoryBankNfcVersion;
-                        memoryBankNfcVersion = memoryBanks.Value.MemoryBankMajorVersion - 5;
+                        int memoryBankSize;
+                        memoryBankSize = memoryBanks.Value.MemoryBankMajorVersion - 5;
                         if (memoryBanks.Key == 14)
                         {
-                            memoryBankNfcVersion = memoryBanks.Value.MemoryBankMajorVersion - 2;
+                            memoryBankSize = memoryBanks.Value.MemoryBankMajorVersion - 2;
                         }
 
-                        memoryBanks.Value.Payloads = deviceId.fileBytes.Skip(memoryBanks.Value.MemoryAddressInLayout).Take(memoryBankNfcVersion).ToArray();
+                        memoryBanks.Value.Payloads = deviceId.fileBytes.Skip(memoryBanks.Value.MemoryAddressInLayout).Take(memoryBankSize).ToArray();
 
-                        var mbId = UpdateMbqAll(updateMemoryBank);
+                        var mbId = GetMemoryBankId(updateMemoryBank);
 
                         var convertedMb = memoryBanksLists.Where(mbLists => mbLists.memoryBankId == mbId).FirstOrDefault();
 
@@ -537,12 +536,12 @@ namespace DeviceLayer
                     }
 
                     _nfcMemoryBankHandler.UnsetMultiOneDirtyBits(null, _memoryBankList);
-                    var MO = _nfcMemoryBankHandler.NfcDataStructure.MultiOneDirtyBytes;
-                    WriteDataToDeviceFileBytes(MO_DIRTY_BYTES_BLOCK_ADDRESS, MO.Length, MO);
+                    var moDirtyBytes = _nfcMemoryBankHandler.NfcDataStructure.MultiOneDirtyBytes;
+                    WriteDataToDeviceFileBytes(MO_DIRTY_BYTES_BLOCK_ADDRESS, moDirtyBytes.Length, moDirtyBytes);
 
                     _nfcMemoryBankHandler.SetDeviceDirtyBit(_memoryBankList);
-                    var Device = _nfcMemoryBankHandler.NfcDataStructure.DeviceDirtyBytes;
-                    WriteDataToDeviceFileBytes(DIRTY_BYTES_BLOCK_ADDRESS, Device.Length, Device);
+                    var deviceDirtyBytes = _nfcMemoryBankHandler.NfcDataStructure.DeviceDirtyBytes;
+                    WriteDataToDeviceFileBytes(DIRTY_BYTES_BLOCK_ADDRESS, deviceDirtyBytes.Length, deviceDirtyBytes);
 
                     var resultFlag = this.digitalTwin.ExecuteBatch(this.batch, deviceId, iNfcReader);
 
@@ -622,9 +621,9 @@ namespace DeviceLayer
         /// Get memory banks to update
         /// </summary>
         /// <param name="deviceId"></param>
-        /// <param name="memoryBanksqAllList"></param>
+        /// <param name="memoryBanksToUpdate"></param>
         /// <returns>memory bank keys to update</returns>
-        private List<ushort> UpdateMbqAll(string deviceId, NfcProperties memoryBanksqAllList)
+        private List<ushort> GetMemoryBanksToUpdate(string deviceId, NfcProperties memoryBanksToUpdate)
         {
             String[] resultKeyArray;
             string resultKey = null;
@@ -634,7 +633,7 @@ namespace DeviceLayer
                 var nfcDevice = nfcContentDeviceList.Where(x => x.DeviceNFCId == deviceId).FirstOrDefault();
                 if (nfcDevice != null)
                 {
-                    var memoryKeyIndex = memoryBanksqAllList;
+                    var memoryKeyIndex = memoryBanksToUpdate;
                     int convertedMb;
 
                     resultKeyArray = memoryKeyIndex.memoryBankId.Split('-');
@@ -654,12 +653,12 @@ namespace DeviceLayer
                             memoryBank = nfcDevice.MemoryBank.Where(x => x.Key == convertedMb && x.Value.MemorybankProperties == 1).FirstOrDefault();
                             if (memoryBank.Value == null)
                             {
-                                var _moneybank = new MemoryBankAll()
+                                var nonWritableMemoryBank = new MemoryBankAll()
                                 {
                                     memoryBankId = memoryKeyIndex.memoryBankId,
                                 };
 
-                                nonWritablembList.Add(_moneybank);
+                                nonWritablembList.Add(nonWritableMemoryBank);
                             }
 
                         }
@@ -668,12 +667,12 @@ namespace DeviceLayer
                             memoryBank = nfcDevice.MemoryBank.Where(x => x.Key == convertedMb).FirstOrDefault();
                             if (memoryBank.Value == null)
                             {
-                                var _mCUmemoryBank = new MemoryBankAll()
+                                var nonWritableMemoryBank = new MemoryBankAll()
                                 {
                                     memoryBankId = memoryKeyIndex.memoryBankId,
                                 };
 
-                                nonWritablembList.Add(_mCUmemoryBank);
+                                nonWritablembList.Add(nonWritableMemoryBank);
                             }
                         }
 
@@ -699,9 +698,9 @@ namespace DeviceLayer
         /// Get memory banks to update
         /// </summary>
         /// <param name="deviceId"></param>
-        /// <param name="memoryBanksqAllList"></param>
+        /// <param name="memoryBanksToUpdate"></param>
         /// <returns>memory bank keys to update</returns>
-        private List<ushort> UpdateMbqAll(string deviceId, IEnumerable<NfcProperties> memoryBanksqAllList)
+        private List<ushort> GetMemoryBanksToUpdate(string deviceId, IEnumerable<NfcProperties> memoryBanksToUpdate)
         {
             String[] resultKeyArray;
             string resultKey = null;
@@ -711,7 +710,7 @@ namespace DeviceLayer
                 var nfcDevice = nfcContentDeviceList.Where(x => x.DeviceNFCId == deviceId).FirstOrDefault();
                 if (nfcDevice != null)
                 {
-                    var memoryKeyIndex = memoryBanksqAllList.OrderByDescending(x => x.memoryBankId).ThenBy(x => x.payload != null);
+                    var memoryKeyIndex = memoryBanksToUpdate.OrderByDescending(x => x.memoryBankId).ThenBy(x => x.payload != null);
 
                     foreach (var mbLists in memoryKeyIndex)
                     {
@@ -735,12 +734,12 @@ namespace DeviceLayer
                                 memoryBank = nfcDevice.MemoryBank.Where(x => x.Key == convertedMb && x.Value.MemorybankProperties == 1).FirstOrDefault();
                                 if (memoryBank.Value == null)
                                 {
-                                    var _moneybank = new MemoryBankAll()
+                                    var nonWritableMemoryBank = new MemoryBankAll()
                                     {
                                         memoryBankId = mbLists.memoryBankId,
                                     };
 
-                                    nonWritablembList.Add(_moneybank);
+                                    nonWritablembList.Add(nonWritableMemoryBank);
                                 }
                             }
                             else
@@ -748,12 +747,12 @@ namespace DeviceLayer
                                 memoryBank = nfcDevice.MemoryBank.Where(x => x.Key == convertedMb).FirstOrDefault();
                                 if (memoryBank.Value == null)
                                 {
-                                    var _CUmemoryBank = new MemoryBankAll()
+                                    var nonWritableMemoryBank = new MemoryBankAll()
                                     {
                                         memoryBankId = mbLists.memoryBankId,
                                     };
 
-                                    nonWritablembList.Add(_CUmemoryBank);
+                                    nonWritablembList.Add(nonWritableMemoryBank);
                                 }
                             }
 
@@ -826,8 +825,8 @@ namespace DeviceLayer
                 int batchAddress;
                 int batchAddress2;
                 int byteAddress;
-                byte[] ffDirtyBytes;
-                byte[] disabledProperties;
+                byte[] fillBytes;
+                byte[] blockBytes;
                 int startAddress = address / 4;
 
                 batchAddress = ushort.Parse(startAddress.ToString());
@@ -837,38 +836,38 @@ namespace DeviceLayer
                     batchAddress2 += 1;
                 }
                 i = 0;
-                ffDirtyBytes = new byte[4];
+                fillBytes = new byte[4];
 
                 while (batchAddress < batchAddress2)
                 {
                     byteAddress = batchAddress * 4;
-                    disabledProperties = bytes.Skip(i).Take(4).ToArray();
+                    blockBytes = bytes.Skip(i).Take(4).ToArray();
 
-                    if (disabledProperties.Length == 1)
+                    if (blockBytes.Length == 1)
                     {
                         byteAddress += 1;
-                        ffDirtyBytes = deviceBytes.Skip(byteAddress).Take(3).ToArray();
+                        fillBytes = deviceBytes.Skip(byteAddress).Take(3).ToArray();
                     }
-                    if (disabledProperties.Length == 2)
+                    if (blockBytes.Length == 2)
                     {
                         byteAddress += 2;
-                        ffDirtyBytes = deviceBytes.Skip(byteAddress).Take(2).ToArray();
+                        fillBytes = deviceBytes.Skip(byteAddress).Take(2).ToArray();
                     }
-                    if (disabledProperties.Length == 3)
+                    if (blockBytes.Length == 3)
                     {
                         byteAddress += 3;
-                        ffDirtyBytes = deviceBytes.Skip(byteAddress).Take(1).ToArray();
+                        fillBytes = deviceBytes.Skip(byteAddress).Take(1).ToArray();
                     }
 
-                    var attributeString = new StringBuilder(disabledProperties.Length * 2);
+                    var attributeString = new StringBuilder(blockBytes.Length * 2);
 
-                    foreach (var bVal in disabledProperties)
+                    foreach (var bVal in blockBytes)
                     {
                         attributeString.AppendFormat("{0:X2}", bVal);
                     }
-                    if (disabledProperties.Length < 4)
+                    if (blockBytes.Length < 4)
                     {
-                        foreach (var b in ffDirtyBytes)
+                        foreach (var b in fillBytes)
                         {
                             attributeString.AppendFormat("{0:X2}", b);
                         }
@@ -908,8 +907,6 @@ namespace DeviceLayer
                 int batchStartAddress = ushort.Parse(startAddress.ToString());
                 deviceBytes = deviceBytes.ToArray();
 
-                membanklist = CreateMbList(_dataStructure.MemoryBanks, deviceBytes);
-                var membankData = membanklist.FirstOrDefault(x => x.memoryBankId == mbId);
 
                 String[] resultString;
                 resultString = mbId.Split('-');
@@ -930,20 +927,20 @@ namespace DeviceLayer
                             if (mbLists.memoryBankParameterOffset != 0)
                             {
                                 int currentOffset = 0;
-                                int templeOffsetValue = mbLists.memoryBankParameterOffset - 4;
+                                int offsetInMemoryBank = mbLists.memoryBankParameterOffset - 4;
                                 int halt = result.Value.MemoryBankMajorVersion - 6;
                                 if (mbId == "1900")
                                 {
-                                    templeOffsetValue = mbLists.memoryBankParameterOffset - 5;
+                                    offsetInMemoryBank = mbLists.memoryBankParameterOffset - 5;
                                     halt = result.Value.MemoryBankMajorVersion - 5;
                                 }
-                                int position = templeOffsetValue;
+                                int position = offsetInMemoryBank;
 
                                 foreach (var memoryBank in mbLists.data)
                                 {
                                     if (position >= 0 && position <= halt)
                                     {
-                                        deviceBytes[address + templeOffsetValue + currentOffset] = memoryBank;
+                                        deviceBytes[address + offsetInMemoryBank + currentOffset] = memoryBank;
                                     }
                                     else
                                     {
@@ -955,11 +952,11 @@ namespace DeviceLayer
                                 }
 
                                 //MO generation start
-                                int startMOAddress = address + templeOffsetValue;
+                                int startMOAddress = address + offsetInMemoryBank;
                                 int startMOBatchAddress = startMOAddress / 4;
                                 int startMOByteAddress = startMOBatchAddress * 4;
 
-                                int endMOAddress = address + templeOffsetValue + currentOffset - 1;
+                                int endMOAddress = address + offsetInMemoryBank + currentOffset - 1;
                                 int endMOBatchAddress = endMOAddress / 4;
 
                                 while (startMOBatchAddress <= endMOBatchAddress)
@@ -1031,7 +1028,7 @@ namespace DeviceLayer
 
                     var mbProperty = new NfcProperties()
                     {
-                        memoryBankId = UpdateMbqAll(memoryBank.Key),
+                        memoryBankId = GetMemoryBankId(memoryBank.Key),
                         memoryBankVersion = string.Format("{0}.{1}", memoryBank.Value.MemoryBankMinorVersion, memoryBank.Value.MemoryBankMajorVersion),
                         payload = mbBytes,
                     };
@@ -1058,7 +1055,7 @@ namespace DeviceLayer
                 foreach (var memoryBank in memoryBanks)
                 {
                     var mbProperty = new MemoryBankProperties();
-                    mbProperty.memoryBankId = UpdateMbqAll(memoryBank.Key);
+                    mbProperty.memoryBankId = GetMemoryBankId(memoryBank.Key);
                     mbProperty.memoryBankVersion = string.Format("v{0}.{1}", memoryBank.Value.MemoryBankMinorVersion, memoryBank.Value.MemoryBankMajorVersion);
                     memoryBankList.Add(mbProperty);
                 }
@@ -1075,7 +1072,7 @@ namespace DeviceLayer
         /// </summary>
         /// <param name="memoryBank"></param>
         /// <returns>memory bank id</returns>
-        private String UpdateMbqAll(ushort memoryBank)
+        private String GetMemoryBankId(ushort memoryBank)
         {
             try
             {

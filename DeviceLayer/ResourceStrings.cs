@@ -62,7 +62,7 @@ internal static class ConfigConstants
         { 11, 6 },  // length of the 12NC
     };
 
-    internal static int pc(int id)
+    internal static int GetValue(int id)
     {
         return values[id];
     }
