@@ -1,6 +1,3 @@
-using System.Net.NetworkInformation;
-using static System.Net.WebRequestMethods;
-
 namespace DeviceLayer
 {
    public interface IDevice

@@ -135,9 +135,7 @@ namespace DirectConfigAPI.ResponseHandler.Utilities
             {
                 HttpContent httpContent = actionContext.Request.Content;
                 string userJson = httpContent.ReadAsStringAsync().Result;
-                object obj = JsonConvert.DeserializeObject(userJson, bindingContext.ModelType, _settings);
-
-                bindingContext.Model = obj;
+                bindingContext.Model = JsonConvert.DeserializeObject(userJson, bindingContext.ModelType, _settings);
 
                 return true;
             }
