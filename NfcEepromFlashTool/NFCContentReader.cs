@@ -76,13 +76,13 @@ namespace NfcEepromFlashTool
                     // for each block 
                     for (ushort z = 0; z < (sSysInfo.usMemSize + 1); z++)
                     {
-                        int num;
-                        if (Int32.TryParse(nFCReader.ReadBlock(z), System.Globalization.NumberStyles.HexNumber, null, out num))
+                        int blockValue;
+                        if (Int32.TryParse(nFCReader.ReadBlock(z), System.Globalization.NumberStyles.HexNumber, null, out blockValue))
                         {
-                            fileBuffer[z * 4] = (byte)(num >> 24);
-                            fileBuffer[z * 4 + 1] = (byte)(num >> 16);
-                            fileBuffer[z * 4 + 2] = (byte)(num >> 8);
-                            fileBuffer[z * 4 + 3] = (byte)(num);
+                            fileBuffer[z * 4] = (byte)(blockValue >> 24);
+                            fileBuffer[z * 4 + 1] = (byte)(blockValue >> 16);
+                            fileBuffer[z * 4 + 2] = (byte)(blockValue >> 8);
+                            fileBuffer[z * 4 + 3] = (byte)(blockValue);
                         }
                         else
                         {
