@@ -174,9 +174,9 @@ namespace DeviceLayer
 
                 var mbList = new List<IMemoryBank>();
 
-                if (nfcContentDeviceList != null && nfcContentDeviceList.Where(x => x.DeviceNFCId == deviceId.ToString()).Count() > 0)
+                if (nfcContentDeviceList != null && nfcContentDeviceList.Where(x => x.DeviceNFCId == deviceId).Count() > 0)
                 {
-                    deviceProperty = nfcContentDeviceList.Where(x => x.DeviceNFCId == deviceId.ToString()).FirstOrDefault();
+                    deviceProperty = nfcContentDeviceList.Where(x => x.DeviceNFCId == deviceId).FirstOrDefault();
 
                     if (deviceProperty != null && deviceProperty.DeviceMetadata != null)
                     {
@@ -221,9 +221,9 @@ namespace DeviceLayer
 
                 if (memorybankList != null && memorybankList.Count > 0)
                 {
-                    if (nfcContentDeviceList != null && nfcContentDeviceList.Where(x => x.DeviceNFCId == deviceId.ToString()).Count() > 0)
+                    if (nfcContentDeviceList != null && nfcContentDeviceList.Where(x => x.DeviceNFCId == deviceId).Count() > 0)
                     {
-                        var deviceProperty = nfcContentDeviceList.Where(x => x.DeviceNFCId == deviceId.ToString()).FirstOrDefault();
+                        var deviceProperty = nfcContentDeviceList.Where(x => x.DeviceNFCId == deviceId).FirstOrDefault();
 
                         outputProperty = new NfcDeviceAesProperty
                         {
@@ -280,9 +280,9 @@ namespace DeviceLayer
 
                 if (memorybankList != null && memorybankList.Count > 0)
                 {
-                    if (nfcContentDeviceList != null && nfcContentDeviceList.Where(x => x.DeviceNFCId == deviceId.ToString()).Count() > 0)
+                    if (nfcContentDeviceList != null && nfcContentDeviceList.Where(x => x.DeviceNFCId == deviceId).Count() > 0)
                     {
-                        var deviceProperty = nfcContentDeviceList.Where(x => x.DeviceNFCId == deviceId.ToString()).FirstOrDefault();
+                        var deviceProperty = nfcContentDeviceList.Where(x => x.DeviceNFCId == deviceId).FirstOrDefault();
 
                         outputProperty = new NfcDeviceAesProperty
                         {
@@ -606,7 +606,7 @@ namespace DeviceLayer
                 {
                     reader = "ST";
                 }
-                var iNfcReader = NFCReaderFactory.Instance.SetNFCReader(reader.ToString());
+                var iNfcReader = NFCReaderFactory.Instance.SetNFCReader(reader);
                 var result = nfcContent.DisConnectReader(iNfcReader);
                 return result;
             }

@@ -14,7 +14,7 @@ namespace DirectConfigAPI.ResponseHandler.Utilities
     {
         public Timer aTimer = null;
         private static ChekTimer instance;
-        private static String restartbatchpath = AppDomain.CurrentDomain.BaseDirectory.ToString();
+        private static String restartbatchpath = AppDomain.CurrentDomain.BaseDirectory;
 
         public bool exitFlag
         {
