@@ -123,16 +123,15 @@ namespace DeviceLayer
         {
             IDeviceMemoryBanks deviceMemoryBanks = null;
             List<DeviceList> deviceList = null;
-            string Devicedeviceid = deviceId;
             try
             {
                 List<DeviceList> deviceNFCsList = GetConnectedPeripherals(peripheralProperties);
                 if (deviceNFCsList != null && deviceNFCsList.Count() > 0)
                 {
-                    deviceList = deviceNFCsList.Where(x => x.deviceNfcId == Devicedeviceid).ToList();
+                    deviceList = deviceNFCsList.Where(x => x.deviceNfcId == deviceId).ToList();
                     if (deviceList != null && deviceList.Count() > 0)
                     {
-                        if (!GetDevicedDetail(Devicedeviceid))
+                        if (!GetDevicedDetail(deviceId))
                         {
                             List<IDevice> deviceNFCDetails = device.Create(deviceList);
                             if (deviceNFCDetails != null)
@@ -140,7 +139,7 @@ namespace DeviceLayer
                                 GetConnectedPeripherals(deviceNFCDetails);
                             }
                         }
-                        deviceMemoryBanks = device.GetSupportedMemoryBanksList(Devicedeviceid);
+                        deviceMemoryBanks = device.GetSupportedMemoryBanksList(deviceId);
                     }
                     else
                     {
@@ -161,16 +160,15 @@ namespace DeviceLayer
         {
             IDeviceAesProperty deviceData = null;
             List<DeviceList> deviceList = null;
-            string Devicedeviceid = deviceId;
             try
             {
                 List<DeviceList> deviceNFCsList = GetConnectedPeripherals(peripheralProperties);
                 if (deviceNFCsList != null && deviceNFCsList.Count() > 0)
                 {
-                    deviceList = deviceNFCsList.Where(x => x.deviceNfcId == Devicedeviceid).ToList();
+                    deviceList = deviceNFCsList.Where(x => x.deviceNfcId == deviceId).ToList();
                     if (deviceList != null && deviceList.Count() > 0)
                     {
-                        if (!GetDevicedDetail(Devicedeviceid))
+                        if (!GetDevicedDetail(deviceId))
                         {
                             List<IDevice> deviceNFCDetails = device.Create(deviceList);
                             if (deviceNFCDetails != null)
@@ -178,7 +176,7 @@ namespace DeviceLayer
                                 GetConnectedPeripherals(deviceNFCDetails);
                             }
                         }
-                        deviceData = device.GetDataMBbyID(Devicedeviceid, memoryBankId);
+                        deviceData = device.GetDataMBbyID(deviceId, memoryBankId);
                     }
                     else
                     {
@@ -199,16 +197,15 @@ namespace DeviceLayer
         {
             IDeviceAesProperty deviceData = null;
             List<DeviceList> deviceList = null;
-            string Devicedeviceid = deviceId;
             try
             {
                 List<DeviceList> deviceNFCsList = GetConnectedPeripherals(peripheralProperties);
                 if (deviceNFCsList != null && deviceNFCsList.Count() > 0)
                 {
-                    deviceList = deviceNFCsList.Where(x => x.deviceNfcId == Devicedeviceid).ToList();
+                    deviceList = deviceNFCsList.Where(x => x.deviceNfcId == deviceId).ToList();
                     if (deviceList != null && deviceList.Count() > 0)
                     {
-                        if (!GetDevicedDetail(Devicedeviceid))
+                        if (!GetDevicedDetail(deviceId))
                         {
                             List<IDevice> deviceNFCDetails = device.Create(deviceList);
                             if (deviceNFCDetails != null)
@@ -216,7 +213,7 @@ namespace DeviceLayer
                                 GetConnectedPeripherals(deviceNFCDetails);
                             }
                         }
-                        deviceData = device.GetDataMemoryBanks(Devicedeviceid, memoryBankIds);
+                        deviceData = device.GetDataMemoryBanks(deviceId, memoryBankIds);
                     }
                     else
                     {
@@ -330,9 +327,8 @@ namespace DeviceLayer
 
         private List<DeviceList> GetConnectedPeripherals(IEnumerable<IPeripheralProperty> peripheralProperties)
         {
-            int readerIndex = -1;
-            string deviceNFCName = "NFCContent";
-            string[] deviceProtocols;
+            int readResult = -1;
+            string[] readerArguments;
             List<DeviceList> connectedDeviceNFCsList = new List<DeviceList>();
             DeviceList connectedDeviceNFC;
             try
@@ -342,21 +338,15 @@ namespace DeviceLayer
                     if (peripheralProperty.peripheralId == "ST")
                     {
                         INFCReader nfcReader = new NFCReaderST();
-                        string deviceUsername = "st";
-                        string deviceProtocol = peripheralProperty.peripheralId;
-                        string deviceId = "9224";
-                        deviceProtocols = new[] { "/r", nfcReader.Name(), "/id", deviceProtocol };
+                        readerArguments = new[] { "/r", nfcReader.Name(), "/id", peripheralProperty.peripheralId };
                     }
                     else
                     {
                         INFCReader nfcReader = new NFCReaderFEIG();
-                        string deviceUsername = "st";
-                        string deviceProtocol = peripheralProperty.peripheralId;
-                        string deviceId = "9224";
-                        deviceProtocols = new[] { "/r", nfcReader.Name(), "/id", deviceProtocol };
+                        readerArguments = new[] { "/r", nfcReader.Name(), "/id", peripheralProperty.peripheralId };
                     }
-                    readerIndex = NFCContentReader.Main(deviceProtocols);
-                    if (readerIndex != -1)
+                    readResult = NFCContentReader.Main(readerArguments);
+                    if (readResult != -1)
                     {
                         connectedDeviceNFC = new DeviceList()
                         {
