@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using ReaderCommunication.ReaderInterop;
 
 #nullable enable
 namespace ReaderCommunication.ReaderInterop
@@ -83,21 +84,21 @@ namespace ReaderCommunication.ReaderInterop
     }
 }
 
-internal class NfcPeripheral : ReaderCommunication.ReaderInterop.IPeripheral
+internal class NfcPeripheral : IPeripheral
 {
     public IEnumerable<Common.IPeripheralProperty>? GetPeripheralTypes(bool unsupported)
     {
         try
         {
-            List<global::ReaderCommunication.ReaderInterop.NfcReader>? readers =
-                ReaderCommunication.ReaderInterop.Reader.GetConnectedReadersList(unsupported);
+            List<NfcReader>? readers =
+                Reader.GetConnectedReadersList(unsupported);
 
             if (readers?.Count == 0) return null;
 
             var peripheralPropertiesEnumerator =
-                readers?.Select((global::ReaderCommunication.ReaderInterop.NfcReader? reader) =>
+                readers?.Select((NfcReader? reader) =>
                 {
-                    global::ReaderCommunication.ReaderInterop.ReaderPeripheralProperty readerPeripheralProperty =
+                    ReaderPeripheralProperty readerPeripheralProperty =
                         new()
                         {
                             peripheralType = reader?.ReaderName?.Trim(),
@@ -123,13 +124,13 @@ internal class NfcPeripheral : ReaderCommunication.ReaderInterop.IPeripheral
 
                     switch (reader?.Type)
                     {
-                        case global::ReaderCommunication.ReaderInterop.NfcReaderType.St:
+                        case NfcReaderType.St:
                             readerPeripheralProperty.readerType = ResourceLoader.LookupString(30926);
                             break;
-                        case global::ReaderCommunication.ReaderInterop.NfcReaderType.Feig:
+                        case NfcReaderType.Feig:
                             readerPeripheralProperty.readerType = ResourceLoader.LookupString(30963);
                             break;
-                        case global::ReaderCommunication.ReaderInterop.NfcReaderType.EnumEnd:
+                        case NfcReaderType.EnumEnd:
                             break;
                         case null:
                         default:
