@@ -182,7 +182,7 @@ namespace DeviceLayer
                         NfcProperties deserializeObj = JsonConvert.DeserializeObject<NfcProperties>(payload);
                         if (deserializeObj != null)
                         {
-                            if (deserializeObj.payload != null)
+                            if (deserializeObj.payloadWithOffset == null)
                             {
                                 nfcPayload = new NfcProperties()
                                 {

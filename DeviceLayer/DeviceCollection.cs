@@ -255,7 +255,7 @@ namespace DeviceLayer
                     }
                     else
                     {
-                        return new ResponseObject() { IsSuccess = false, Message = Message };
+                        responseObject = new ResponseObject() { IsSuccess = false, Message = Message };
                     }
                 }
                 nFCContent.DisConnectReader(peripheralProperties);
@@ -264,7 +264,7 @@ namespace DeviceLayer
             catch
             {
                 nFCContent.DisConnectReader(peripheralProperties);
-                return null;
+                throw;
             }
         }
 
@@ -293,7 +293,7 @@ namespace DeviceLayer
                     }
                     else
                     {
-                        return new ResponseObject() { IsSuccess = false, Message = Message };
+                        responseObject = new ResponseObject() { IsSuccess = false, Message = Message };
                     }
                 }
                 nFCContent.DisConnectReader(peripheralProperties);
@@ -302,7 +302,7 @@ namespace DeviceLayer
             catch
             {
                 nFCContent.DisConnectReader(peripheralProperties);
-                return null;
+                throw;
             }
         }
 
@@ -375,7 +375,7 @@ namespace DeviceLayer
             {
                 foreach (IDevice item in deviceProperties)
                 {
-                    if (!string.IsNullOrEmpty(item.deviceMetadata.deviceName))
+                    if (!string.IsNullOrEmpty(item.deviceMetadata?.deviceName))
                     {
                         NfcDevice deviceFromDevice = new NfcDevice();
                         var deviceDetails = deviceAvailableList.FirstOrDefault(x => x.deviceNfcId == item.deviceNfcId);

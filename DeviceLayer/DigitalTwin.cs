@@ -108,7 +108,7 @@ namespace DeviceLayer
                     {
                         result = UpdateActualBytesArray(deviceId, item.batchItemAddress, item.batchItemPayload);
                     }
-                    else
+                    if (result == false)
                     {
                         return result;
                     }

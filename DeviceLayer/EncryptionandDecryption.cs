@@ -36,12 +36,12 @@ namespace DeviceLayer
 
                 byte[] key1 = Encoding.ASCII.GetBytes(key);
                 iv = Encoding.UTF8.GetBytes(nfcId);
-                Aes encryptor = Aes.Create("AesManaged");
+                using Aes encryptor = Aes.Create("AesManaged");
                 encryptor.Mode = CipherMode.CBC;
                 encryptor.Padding = PaddingMode.PKCS7;
                 encryptor.Key = key1;
                 encryptor.IV = iv;
-                ICryptoTransform encryptTransform = encryptor.CreateEncryptor();
+                using ICryptoTransform encryptTransform = encryptor.CreateEncryptor();
 
                 encrText = encryptTransform.TransformFinalBlock(b_final, 0, b_final.Length);
                 string iv64 = Convert.ToBase64String(iv);
@@ -112,7 +112,7 @@ namespace DeviceLayer
                     aes.Padding = PaddingMode.None;
                     aes.Key = key1;
                     aes.IV = ivBytes.ToArray();
-                    ICryptoTransform decryptTransform = aes.CreateDecryptor();
+                    using ICryptoTransform decryptTransform = aes.CreateDecryptor();
                     decryptedBytes = decryptTransform.TransformFinalBlock(toDecrypText, 0, toDecrypText.Length);
                 }
 

@@ -12,6 +12,7 @@ using DirectConfigAPI;
 using DirectConfigAPI.Host;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using NfcEepromFlashTool;
 using Xunit;
 
 namespace DirectConfig.Tests
@@ -166,6 +167,12 @@ namespace DirectConfig.Tests
             AssertStatus("400.1", Send(HttpMethod.Get, "peripheral/v1/nfc/ST/devices"));
             AssertStatus("400.1", Send(HttpMethod.Get, "peripheral/v1/nfc/0BADCAFE/devices?refresh=True"));
 
+            // a tag without a readable header on the ST reader hides neither the FEIG reader's device nor itself
+            TagImage.UseChanged(("uid " + TagImage.SampleUid, "uid E004015011223344"), ("0080: 0F 04", "0080: 0F 09"));
+            Environment.SetEnvironmentVariable("FEIG_TAG_IMAGE", TagImage.Sample);
+            devices = Send(HttpMethod.Get, "peripheral/v1/nfc/" + TagImage.FeigDeviceId + ",ST/devices?refresh=True");
+            Assert.Equal(new[] { TagImage.SampleUid, "E004015011223344" }, devices.body.Select(d => (string)d["deviceNfcId"]));
+
             // no tag on the reader
             Environment.SetEnvironmentVariable("FEIG_TAG_IMAGE", "/nonexistent/tag.txt");
             AssertStatus("404.2", Send(HttpMethod.Get, "peripheral/v1/nfc/" + TagImage.FeigDeviceId + "/devices?refresh=True"));
@@ -256,7 +263,9 @@ namespace DirectConfig.Tests
             AssertStatus("400.9", Send(HttpMethod.Get, unknown + "/memorybank/29-NA"));
             AssertStatus("400.9", Send(HttpMethod.Post, unknown + "/memorybanks", new { memoryBankIds = new[] { new { memoryBankId = "all" } } }));
             AssertStatus("400.9", Send(HttpMethod.Put, unknown + "/memorybank/29-NA", Write(("29-NA", "\"payload\":[1,2,3,4,5,6,7,8]"))));
+            Assert.Equal(FEUSB_DLL.UID_INVALID_TEXT, NFCReaderFactory.Instance.SetNFCReader("FEIG").ReadUID()); // the reader was disconnected
             AssertStatus("400.9", Send(HttpMethod.Put, unknown + "/memorybanks", Write(("29-NA", "\"payload\":[1,2,3,4,5,6,7,8]"))));
+            Assert.Equal(FEUSB_DLL.UID_INVALID_TEXT, NFCReaderFactory.Instance.SetNFCReader("FEIG").ReadUID());
 
             // a payload of the wrong length
             AssertStatus("400.8", Send(HttpMethod.Put, Device + "/memorybank/29-NA", Write(("29-NA", "\"payload\":[1,2,3,4,5,6,7,8,9,10,11,12]"))));

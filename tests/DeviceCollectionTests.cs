@@ -208,6 +208,9 @@ namespace DirectConfig.Tests
             request.iv = Convert.ToBase64String(new byte[16]);
             Assert.Equal("IV OF PAYLOAD DONT MATCH", devices.UpdateMbById(feig, Uid, "29-NA", request).Message);
 
+            // a memory bank with neither payload nor payloadWithOffset is refused, and the banks beside it aren't written
+            Assert.Equal("Not supported", devices.UpdateMemoryBanksAll(feig, Uid, Request("929002898906", ("29-NA", "\"payload\":[1,2,3,4,5,6,7,8]"), ("40-NA", "\"data\":[1]"))).Message);
+
             Assert.Equal(new byte[] { 0x20, 0x21, 0x22, 0x23 }, TagBytes(296, 4));
         }
     }
