@@ -164,6 +164,7 @@ namespace NfcEepromFlashTool
             Int32 iRetCode = -1;
 
             sLocalUID = string.Empty;
+            sFeigReaderNames.Clear();
             Int32 iScanMode = 0x0F;
             Int32 iListSize = 0;
             ClearBuffer();
@@ -564,6 +565,7 @@ namespace NfcEepromFlashTool
                             ret = FEUSB_Init();
                             ret = FEUSB_OpenDevice(iDeviceHandle);
                             ret = FEISC_0x69_RFReset(iReaderHandle, cBusAdress);
+                            sLocalUID = UID_INVALID_TEXT;
                         }
                     }
 
@@ -607,7 +609,7 @@ namespace NfcEepromFlashTool
             // If no error read UID
             if (iErrorCode == 0x00 )
                 { 
-                    if (iRspLength > 0)
+                    if (iReadLength > 0)
                     {
                         if (iDataFormat > 0)
                         {
@@ -673,6 +675,7 @@ namespace NfcEepromFlashTool
                             ret = FEUSB_Init();
                             ret = FEUSB_OpenDevice(iDeviceHandle);
                             ret = FEISC_0x69_RFReset(iReaderHandle, cBusAdr);
+                            sLocalUID = UID_INVALID_TEXT;
                         }
                     }
 
@@ -705,6 +708,7 @@ namespace NfcEepromFlashTool
         /// <returns>True on successful read, else false</returns>
         public static bool Cmd_GetSystemInfo(ref SystemInfo SysInfo)
         {
+            SysInfo.blInfoOK = false;
             iMemSize = 0;
             bIcRef = 0;
 

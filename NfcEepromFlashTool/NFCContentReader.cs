@@ -47,7 +47,10 @@ namespace NfcEepromFlashTool
 
                 INFCReader nfcreader = NFCReaderFactory.Instance.SetNFCReader(CommandLine.reader);
 
-                nfcreader.NFC_SelectReader(CommandLine.id);
+                if (!nfcreader.NFC_SelectReader(CommandLine.id))
+                {
+                    return -1;
+                }
                 DevicenfcReaderUid = nfcreader.ReadUID();
 
                 if (Invalid == DevicenfcReaderUid)

@@ -70,6 +70,11 @@ namespace DirectConfig.Tests
         public void UnknownReaderFails()
         {
             Assert.False(((INFCReader)new NFCReaderFEIG()).NFC_SelectReader("0BADCAFE"));
+            // a reader that can't be selected reads no tag, though another reader was selected before
+            Assert.Equal(0, NFCContentReader.Main(new[] { "/r", "FEIG", "/id", TagImage.FeigDeviceId }));
+            Assert.Equal(-1, NFCContentReader.Main(new[] { "/r", "FEIG", "/id", "0BADCAFE" }));
+            // each scan lists the readers afresh
+            Assert.Equal(new[] { "FEIG ID CPR30-USB" }, FEUSB_DLL.sFeigReaderNames);
             Assert.Equal(-1, NFCContentReader.Main(new[] { "/r", "PCSC", "/id", "0BADCAFE" }));
             Assert.Equal(-3, NFCContentReader.Main(new[] { "/reader", "FEIG" }));
         }
