@@ -16,10 +16,19 @@ namespace DirectConfigAPI.Filters
         public override void OnAuthorization(HttpActionContext actionContext)
         {
             AuthenticationHeaderValue authValue = actionContext.Request.Headers.Authorization;
-            if (authValue != null)
+            if (authValue != null && string.Equals(authValue.Scheme, "Basic", StringComparison.OrdinalIgnoreCase) && authValue.Parameter != null)
             {
                 var authenticationToken = actionContext.Request.Headers.Authorization.Parameter;
-                string decodedUTF8Token = System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String(authenticationToken));
+                string decodedUTF8Token;
+                try
+                {
+                    decodedUTF8Token = System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String(authenticationToken));
+                }
+                catch (FormatException)
+                {
+                    HandleUnauthorized(actionContext);
+                    return;
+                }
 
                 string[] userNamePassword = decodedUTF8Token.Split(new[] { ':' }, 2);
                 if (userNamePassword.Length == 2)

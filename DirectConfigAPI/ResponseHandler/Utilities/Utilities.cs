@@ -7,6 +7,7 @@ using System.Web.Http;
 using System.Web.Http.Controllers;
 using System.Web.Http.ModelBinding;
 using DeviceLayer;
+using log4net;
 
 namespace DirectConfigAPI.ResponseHandler.Utilities
 {
@@ -15,6 +16,7 @@ namespace DirectConfigAPI.ResponseHandler.Utilities
         public Timer aTimer = null;
         private static ChekTimer instance;
         private static String restartbatchpath = AppDomain.CurrentDomain.BaseDirectory;
+        private static readonly ILog _logger = LogManager.GetLogger(typeof(ChekTimer));
 
         public bool exitFlag
         {
@@ -44,8 +46,9 @@ namespace DirectConfigAPI.ResponseHandler.Utilities
                 //restart service by running the batch file
                 System.Diagnostics.Process.Start(restartbatchpath + "DCSRestart.bat");
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                _logger.Error("Restart of the service failed: " + restartbatchpath + "DCSRestart.bat", ex);
             }
         }
 
