@@ -124,9 +124,9 @@ namespace ReaderCommunication
       try
       {
         int byteOffset;
-        AddressCalculator.GetBlockAddress(addressToRead, out byteOffset);
+        int blockAddress = AddressCalculator.GetBlockAddress(addressToRead, out byteOffset);
         int numberOfBlocks = AddressCalculator.GetNumberOfBlocks(byteOffset, numberOfBytesToRead);
-        byte[] blockBytes = devicebytes.Skip(addressToRead).Take(numberOfBlocks * BYTES_PER_RF_BLOCK).ToArray();
+        byte[] blockBytes = devicebytes.Skip(blockAddress * BYTES_PER_RF_BLOCK).Take(numberOfBlocks * BYTES_PER_RF_BLOCK).ToArray();
         return blockBytes.Skip(byteOffset).Take(numberOfBytesToRead).ToArray();
       }
       catch

@@ -87,6 +87,30 @@ namespace DirectConfig.Tests
         }
 
         [Fact]
+        public void IndirectedHeaderIsReadFromItsByteAddress()
+        {
+            // V4 with 20 memory banks: the header as parsed (sector 1 without the device dirty bytes) goes on at byte 0x101
+            byte[] header = new byte[124 + 189];
+            header[1] = 4;
+            header[3] = 20;
+            for (int i = 0; i < 20; i++)
+            {
+                header[i * 15 + 21] = (byte)(i + 1);
+                header[i * 15 + 25] = (byte)(i * 4);
+            }
+            header[116] = 0x01; // indirection address 0x0101 and 189 + 3 bytes to read, at 120 to 122 of sector 1
+            header[117] = 0x01;
+            header[118] = 192;
+            byte[] bytes = new byte[512];
+            header.Take(4).Concat(new byte[4]).Concat(header.Skip(4).Take(120)).ToArray().CopyTo(bytes, SECTOR_1);
+            header.Skip(124).ToArray().CopyTo(bytes, 0x101);
+
+            var memoryBanks = Parse(bytes, 4, out _).MemoryBanks;
+            Assert.Equal(20, memoryBanks.Count);
+            Assert.Equal(76, memoryBanks[0x1400].MemoryAddressInLayout);
+        }
+
+        [Fact]
         public void UnknownLayoutVersionGivesNoLayout()
         {
             var manager = new ReaderMemoryManager(new DriverNfcId("E0040150A1B2C3D4"));
